@@ -1,0 +1,27 @@
+using PosAgent.Models.Common;
+using PosAgent.Models.Enums;
+using PosAgent.Models.Order;
+
+namespace PosAgent.Services.Order.Facade
+{
+    /// <summary>
+    /// 주문 상세 조회 결과
+    /// </summary>
+    public class OrderDetailResult
+    {
+        /// <summary>
+        /// 성공 여부
+        /// </summary>
+        public bool Success { get; set; }
+
+        /// <summary>
+        /// 주문 상세 데이터
+        /// </summary>
+        public OrderGetDetailData? Data { get; set; }
+
+        /// <summary>
+        /// 메시지
+        /// </summary>
+        public string Message { get; set; } = string.Empty;
+    }
+}

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using PosAgent.Models.Order;
+using PosAgent.Models.Setting;
+using PosAgent.Services.Pos.Facade;
+
+namespace PosAgent.Services.Pos
+{
+    /// <summary>
+    /// POSサービスのインターフェース
+    /// </summary>
+    public interface IPosService
+    {
+        /// <summary>
+        /// プリンタ設定
+        /// </summary>
+        /// <param name="printerSetting">プリンタ設定</param>
+        void SetPrinter(PrinterSetting printerSetting);
+
+        /// <summary>
+        /// プリンタ設定一覧（複数プリンタ対応）
+        /// </summary>
+        void SetPrinters(List<PrinterSetting> printerSettings);
+
+        /// <summary>
+        /// テスト印刷
+        /// </summary>
+        void PrintTest();
+
+        /// <summary>
+        /// レシート出力
+        /// </summary>
+        /// <param name="storeName">店舗名</param>
+        /// <param name="orderGetDetailData">注文詳細データ</param>
+        void PrintOrderReceipt(string storeName, OrderDetailResponse orderGetDetailData);
+
+
+        /// <summary>
+        /// 領収書出力
+        /// </summary>
+        /// <param name="storeName">店舗名</param>
+        /// <param name="orderGetDetailData">注文詳細データ</param>
+        void PrintRyosusho(string storeName, OrderDetailResponse orderGetDetailData);
+
+        /// <summary>
+        /// 注文書出力
+        /// </summary>
+        /// <param name="orderGetDetailData">注文詳細データ</param>
+        void PrintOrderSheet(OrderDetailResponse orderGetDetailData);
+
+        /// <summary>
+        /// 日締処理
+        /// </summary>
+        /// <param name="storeName">店舗名</param>
+        /// <param name="closing">印刷データ</param>
+        void PrintSalesClosingReport(string storeName, Models.Shop.DailySalesClosingResponse closing);
+
+        /// <summary>
+        /// OKPOS_KIS への注文データ送信
+        /// </summary>
+        /// <param name="orderGetDetailData">注文詳細データ</param>
+        /// <param name="orderSeq">注文番号シーケンス</param>
+        /// <param name="isSales">売上対象フラグ</param>
+        void SendOrderForOkposKis(OrderDetailResponse orderGetDetailData, int orderSeq, bool isSales);
+
+        /// <summary>
+        /// UPCloud への注文データ送信（非同期）
+        /// </summary>
+        /// <param name="orderGetDetailData">注文詳細データ</param>
+        /// <param name="setting">UPCloudテナント設定</param>
+        Task SendOrderForUPCloudAsync(OrderDetailResponse orderGetDetailData, UPCloudSetting setting);
+    }
+}
