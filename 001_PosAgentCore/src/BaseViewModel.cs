@@ -4,14 +4,14 @@ using System.Windows.Input;
 namespace PosAgent.Core
 {
     /// <summary>
-    /// Raises PropertyChanged with the name given; callers pass the property name themselves, and
+    /// Raises PropertyChanged with the name given, or the calling member's name when none is given;
     /// nothing is raised when no handler is attached.
     /// </summary>
     public class BaseViewModel : System.ComponentModel.INotifyPropertyChanged
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
-        protected void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }

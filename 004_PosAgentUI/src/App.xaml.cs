@@ -292,13 +292,13 @@ namespace PosAgent.UI
                     return;
                 }
 
-                AppConfig.CurrentEnvironment = AppEnvironment.Production;
+                AppConfig.CurrentEnvironment = AppEnvironment.Live;
             }
             else
             {
                 // 기본값: Production
                 // (미설정인 경우)
-                AppConfig.CurrentEnvironment = AppEnvironment.Production;
+                AppConfig.CurrentEnvironment = AppEnvironment.Live;
             }
         }
     }

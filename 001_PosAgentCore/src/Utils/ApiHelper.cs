@@ -34,7 +34,7 @@ namespace PosAgent.Core.Utils
             string type,
             string formType,
             Dictionary<string, string> headerKvps,
-            int timeout)
+            int timeout = 10)
         {
             var wrapperResponse = new ApiResponse<T>();
 

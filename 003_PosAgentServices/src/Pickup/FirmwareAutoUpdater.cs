@@ -4,23 +4,6 @@ using PosAgent.Services.Pickup.Facade;
 
 namespace PosAgent.Services.Pickup
 {
-    /// <summary>
-    /// Pickup Edge 펌웨어 자동 업데이트 러너. 매니페스트 확인 → 최신 아니면 Edge 에 upload → apply
-    /// → Edge 재시작 후 버전 변경까지 모니터링.
-    /// 동시 실행 보호: 한 번에 1개만 진행(추가 호출은 SkippedAlreadyRunning).
-    /// 도배 방지: 최소 재시도 간격 15분.
-    /// </summary>
-    public interface IFirmwareAutoUpdater
-    {
-        /// <summary>
-        /// 백그라운드 한 회차 실행. 한 번에 1개만 진행(동시성 가드).
-        /// </summary>
-        Task<FirmwareAutoUpdateResult> TryAutoUpdateAsync(CancellationToken ct = default);
-
-        /// <summary>현재 자동 업데이터가 진행 중인지(동시 실행 가드용).</summary>
-        bool IsRunning { get; }
-    }
-
     public class FirmwareAutoUpdater : IFirmwareAutoUpdater
     {
         private readonly IPickupFacade _pickupFacade;

@@ -40,7 +40,7 @@ namespace PosAgent.Services.Pickup
         /// <summary>
         /// 펌웨어 매니페스트 URL(S3). 운영: latest.json, 그 외 환경: dev/latest.json.
         /// </summary>
-        public static string FirmwareManifestUrl => AppConfig.CurrentEnvironment != AppEnvironment.Production
+        public static string FirmwareManifestUrl => AppConfig.CurrentEnvironment != AppEnvironment.Live
             ? FirmwareBaseUrl + "dev/latest.json"
             : FirmwareBaseUrl + "latest.json";
 

@@ -39,6 +39,8 @@ namespace PosAgent.Services.Pickup
     /// App接続成功時にファームウェアを自動更新する処理のインターフェース。
     /// ユーザー操作を一切必要とせず、バックグラウンドで開始できる。
     /// UIは <see cref="IsRunning"/> を参照して進捗を表示できる。
+    /// 동시 실행 보호: 한 번에 1개만 진행(추가 호출은 SkippedAlreadyRunning).
+    /// 도배 방지: 최소 재시도 간격 15분.
     /// </summary>
     public interface IFirmwareAutoUpdater
     {

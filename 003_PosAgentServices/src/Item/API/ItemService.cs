@@ -98,22 +98,4 @@ namespace PosAgent.Services.Item.API
             return await ApiHelper.RequestAsync<object>(url, json, "PUT", "json", headers, 10);
         }
     }
-
-    /// <summary>
-    /// 商品マスタ検索APIのサービスインターフェース
-    /// </summary>
-    public interface IItemService
-    {
-        /// <summary>カテゴリ一覧取得</summary>
-        Task<ApiResponse<GetCategoriesResponse>> GetCategoriesAsync(string shopCode);
-
-        /// <summary>カテゴリ商品一覧取得（オプション込み）</summary>
-        Task<ApiResponse<ShopItemCategoriesWithOptionsResponse>> GetCategoriesWithOptionsAsync(string shopCode);
-
-        /// <summary>商品ステータス一括変更</summary>
-        Task<ApiResponse<object>> PutItemsStatusAsync(string shopCode, PutItemsStatusRequest request);
-
-        /// <summary>オプションステータス一括変更</summary>
-        Task<ApiResponse<object>> PutOptionsStatusAsync(string shopCode, PutOptionsStatusRequest request);
-    }
 }

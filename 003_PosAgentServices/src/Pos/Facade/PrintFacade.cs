@@ -49,7 +49,7 @@ namespace PosAgent.Services.Pos.Facade
         }
 
         /// <summary>
-        /// 주문 접수 시 주방식권 자동 출력. order_sheet_auto_print_yn=N 이 아니면 order_sheet_print_count(기본 1, 최대 5)만큼 출력.
+        /// 주문 접수 시 주방식권 자동 출력. order_sheet_auto_print_yn=N 이 아니면 order_sheet_print_count("N장", 기본 1, 최대 5)만큼 출력.
         /// </summary>
         public void PrintOrderSheetOnAccept(OrderDetailResponse order)
         {
@@ -62,7 +62,7 @@ namespace PosAgent.Services.Pos.Facade
             RegistryUtil.TryGetValue("order_sheet_print_count", out countStr);
             int count = 1;
             int parsed;
-            if (!string.IsNullOrEmpty(countStr) && int.TryParse(countStr.Trim(), out parsed) && parsed >= 1 && parsed <= 5)
+            if (!string.IsNullOrEmpty(countStr) && int.TryParse(countStr.Trim().TrimEnd('장'), out parsed) && parsed >= 1 && parsed <= 5)
                 count = parsed;
             for (int i = 0; i < count; i++)
                 _posService.PrintOrderSheet(order);
