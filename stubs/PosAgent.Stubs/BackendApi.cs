@@ -1,0 +1,8 @@
+namespace PosAgent.Stubs;
+
+public static class BackendApi
+{
+    public static void Map(WebApplication app)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace PosAgent.Stubs;
+
+public static class DeviceStandIns
+{
+    public static void Map(WebApplication app)
+    {
+    }
+}
