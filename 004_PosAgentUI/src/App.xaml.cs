@@ -27,6 +27,9 @@ using PosAgent.Services.Order.API;
 using PosAgent.Services.Order.Facade;
 using PosAgent.Services.Pos.Facade;
 using PosAgent.Services.Setting.Facade;
+using PosAgent.Services.Pickup;
+using PosAgent.Services.Pickup.Facade;
+using PosAgent.Services.Machine.Facade;
 using PosAgent.ViewModels.Setting;
 using PosAgent.UI.Views.Login;
 using PosAgent.UI.Views.Order;
@@ -186,6 +189,11 @@ namespace PosAgent.UI
             services.AddSingleton<IStampFacade, StampFacade>();
             services.AddSingleton<IPointFacade, PointFacade>();
             services.AddSingleton<ICouponFacade, CouponFacade>();
+            // 픽업함·Machine: Singleton (연결 상태와 LastKnownVersion을 FirmwareAutoUpdater와 공유). HTTP/WS 클라이언트는 각 Facade 생성자가 만든다.
+            services.AddSingleton<IPickupFacade, PickupFacade>();
+            services.AddSingleton<IMachineFacade, MachineFacade>();
+            services.AddSingleton<IFirmwareDownloader, FirmwareDownloader>();
+            services.AddSingleton<IFirmwareAutoUpdater, FirmwareAutoUpdater>();
         }
 
         /// <summary>

@@ -1,3 +1,6 @@
+using System.ComponentModel;
+using System.Reflection;
+
 namespace PosAgent.Models.Enums
 {
     public static class OrderCancelReasonConverter
@@ -17,7 +20,8 @@ namespace PosAgent.Models.Enums
                 "Store Issue" => OrderCancelReason.SHOP_REQUEST,
                 "Out of Stock" => OrderCancelReason.SHOP_REQUEST,
                 "Enter Manually" => OrderCancelReason.OTHER,
-                _ => OrderCancelReason.OTHER
+                // 화면의 사유 텍스트는 enum의 [Description] (예: "고객요청")
+                _ => Enum.GetValues<OrderCancelReason>().FirstOrDefault(r => typeof(OrderCancelReason).GetField(r.ToString())!.GetCustomAttribute<DescriptionAttribute>()?.Description == reasonString, OrderCancelReason.OTHER)
             };
         }
     }
