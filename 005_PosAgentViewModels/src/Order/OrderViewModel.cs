@@ -497,8 +497,9 @@ namespace PosAgent.ViewModels.Order
         private async Task CompleteOrder()
         {
             if (SelectedOrderDetail is not { } order || !await Run(_orderFacade.CompleteOrderAsync(order.OrderNo))) return;
-            await _pickupFacade.CompleteOrderAsync(order.ViewSimpleId);
+            // 목록을 먼저 갱신: 픽업함이 되돌려 보내는 pickup.completed가 이미 완료된 주문을 다시 완료하지 않도록
             await LoadOrders();
+            await _pickupFacade.CompleteOrderAsync(order.ViewSimpleId);
         }
 
         private async Task RequestPickupAll()
