@@ -30,6 +30,7 @@ public static class RegistryUtil
                 Logger.WriteLog("Error on Registry : " + ex.Message, "TryGetValue");
             }
         }
+        else return RegistryStandIn.TryGetValue(key, out value);
         value = "";
         return false;
     }
@@ -49,6 +50,7 @@ public static class RegistryUtil
                 Logger.WriteLog("Error on Registry : " + ex.Message, "SetValue");
             }
         }
+        else RegistryStandIn.SetValue(key, value);
     }
 
     /// <summary>윈도우 로그인 시 자동 실행(HKCU\SOFTWARE\Microsoft\Windows\CurrentVersion\Run)을 현재 실행 파일 경로로 등록하거나 해제한다.</summary>
