@@ -157,23 +157,25 @@ public class BackendApi
         Api(app, "GET", "/v0/stamps/history", c => ShopOf(c) is null ? Denied : FindMember(c) is not { } m ? new Fail("NOT_FOUND_USER") : Page(Enumerable.Reverse(m.Stamps), c));
 
         // 포인트 (요청 모델이 비어 있어 userSearchNo·amount·pointId를 읽는다)
-        Api(app, "POST", "/v0/point/{op:regex(^(use|earn)$)}", c =>
+        foreach (var op in new[] { "use", "earn" })
         {
-            if (ShopOf(c) is null) return Denied;
-            if (FindMember(c) is not { } m) return new Fail("NOT_FOUND_USER");
-            var use = c["op"] == "use";
-            if (!int.TryParse(c["amount"], out var amount) || amount <= 0) return new Fail(use ? "INSUFFICIENT_POINT_AMOUNT" : "INVALID_POINT_EARN_AMOUNT");
-            if (use && m.PointBalance < amount) return new Fail("INSUFFICIENT_POINT_BALANCE");
-            m.Points.Add(new PointHistory { PointId = $"PT{++_seq:D6}", Status = use ? "USED" : "EARNED", Amount = use ? -amount : amount, CreatedAt = DateTime.Now });
-            return null;
-        });
-        Api(app, "POST", "/v0/point/cancel-{op:regex(^(use|earn)$)}", c =>
-        {
-            var status = c["op"] == "use" ? "USED" : "EARNED";
-            if (_s.Members.SelectMany(m => m.Points).FirstOrDefault(p => p.PointId == c["pointId"] && p.Status == status) is not { } point) return new Fail("NOT_FOUND_USER_POINT");
-            point.Status = c["op"] == "use" ? "USE_CANCELED" : "EARN_CANCELED";
-            return null;
-        });
+            var (status, cancelled) = op == "use" ? ("USED", "USE_CANCELED") : ("EARNED", "EARN_CANCELED");
+            Api(app, "POST", $"/v0/point/{op}", c =>
+            {
+                if (ShopOf(c) is null) return Denied;
+                if (FindMember(c) is not { } m) return new Fail("NOT_FOUND_USER");
+                if (!int.TryParse(c["amount"], out var amount) || amount <= 0) return new Fail(op == "use" ? "INSUFFICIENT_POINT_AMOUNT" : "INVALID_POINT_EARN_AMOUNT");
+                if (op == "use" && m.PointBalance < amount) return new Fail("INSUFFICIENT_POINT_BALANCE");
+                m.Points.Add(new PointHistory { PointId = $"PT{++_seq:D6}", Status = status, Amount = op == "use" ? -amount : amount, CreatedAt = DateTime.Now });
+                return null;
+            });
+            Api(app, "POST", $"/v0/point/cancel-{op}", c =>
+            {
+                if (_s.Members.SelectMany(m => m.Points).FirstOrDefault(p => p.PointId == c["pointId"] && p.Status == status) is not { } point) return new Fail("NOT_FOUND_USER_POINT");
+                point.Status = cancelled;
+                return null;
+            });
+        }
         Api(app, "GET", "/v0/points/history", c => ShopOf(c) is null ? Denied : FindMember(c) is not { } m ? new Fail("NOT_FOUND_USER") : Page(Enumerable.Reverse(m.Points), c));
         Api(app, "GET", "/v0/points/balance", c => ShopOf(c) is null ? Denied : FindMember(c) is not { } m ? new Fail("NOT_FOUND_USER") : new { points = m.PointBalance });
 
