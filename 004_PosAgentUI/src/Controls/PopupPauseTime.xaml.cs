@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PosAgent.Services.Services;
-using PosAgent.ViewModels.ViewModel;
 
 namespace PosAgent.UI.Controls
 {

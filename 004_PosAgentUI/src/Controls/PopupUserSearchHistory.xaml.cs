@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
-using PosAgent.ViewModels.ViewModel;
 
 using Microsoft.Win32;
 using Newtonsoft.Json;

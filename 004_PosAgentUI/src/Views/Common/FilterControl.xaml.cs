@@ -88,7 +88,7 @@ public partial class FilterControl : UserControl
             nameof(IsFilterOrderByDesc),
             typeof(bool),
             typeof(FilterControl),
-            new PropertyMetadata(null));
+            new PropertyMetadata(false));
 
     public bool IsFilterOrderByDesc
     {

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using PosAgent.Logging;
 using PosAgent.UI.Controls;
 using PosAgent.ViewModels.Order;
 using System;

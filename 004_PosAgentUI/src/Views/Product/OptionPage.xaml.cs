@@ -1,6 +1,4 @@
 using PosAgent.Core;
-using PosAgent.Models.Device;
-using PosAgent.Models.Product;
 using PosAgent.Models.Setting;
 using PosAgent.Models.View;
 using PosAgent.ViewModels.Product;
@@ -12,7 +10,6 @@ using System.Windows.Controls;
 using Application = System.Windows.Application;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Microsoft.Extensions.DependencyInjection;
-using PosAgent.ViewModels.Menu;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Linq;

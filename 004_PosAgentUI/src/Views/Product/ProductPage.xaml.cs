@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Microsoft.Extensions.DependencyInjection;
 using PosAgent.ViewModels.Product;
-using PosAgent.Logging;
 
 namespace PosAgent.UI.Views.Product
 {
