@@ -145,6 +145,8 @@ namespace PosAgent.ViewModels.Login
                         if (projectResult.Data.FeatureToggle != null)
                         {
                             AppState.Instance.FeatureToggle = projectResult.Data.FeatureToggle;
+                            AppConfig.IsUnregisteredMembershipStampEnabled = projectResult.Data.FeatureToggle.UnregisteredMembershipStamp;
+                            AppConfig.IsOptionManagementEnabled = projectResult.Data.FeatureToggle.OptionManagement;
                         }
                     }
                     else

@@ -16,6 +16,7 @@ namespace PosAgent.ViewModels.Product
         private readonly IItemFacade _itemFacade;
         private readonly Func<List<string>> _resolveOptionIds;
         private readonly Func<Task> _onStatusUpdated;
+        private readonly Action<string> _onStatusFailed;
         private bool _isInitialized = false;
         private bool _isUpdating = false;
 
@@ -31,8 +32,10 @@ namespace PosAgent.ViewModels.Product
             string groupName,
             IItemFacade itemFacade,
             Func<List<string>> resolveOptionIds,
-            Func<Task> onStatusUpdated)
+            Func<Task> onStatusUpdated,
+            Action<string> onStatusFailed)
         {
+            _onStatusFailed = onStatusFailed;
             _model = model;
             GroupName = groupName;
             _itemFacade = itemFacade;
@@ -122,6 +125,7 @@ namespace PosAgent.ViewModels.Product
                     // and replaced.
                     await _onStatusUpdated();
                 }
+                else _onStatusFailed(response.Message);
             }
             finally
             {
@@ -474,7 +478,8 @@ namespace PosAgent.ViewModels.Product
                     groupName,
                     _itemFacade,
                     () => GetOptionIdsForPosId(opt.OptionPosId),
-                    async () => { await LoadAllDataAsync(); }));
+                    async () => { await LoadAllDataAsync(); },
+                    message => ShowToastMessage("WarningIcon", message)));
             }
 
             OnPropertyChanged(nameof(IsOptionListEmpty));

@@ -13,6 +13,7 @@ namespace PosAgent.ViewModels.Product
         private readonly ItemSummary _model;
         private readonly IItemFacade _itemFacade;
         private readonly Func<Task> _onStatusUpdated;
+        private readonly Action<string> _onStatusFailed;
         private bool _isInitialized = false;
         private bool _isUpdating = false;
         
@@ -23,8 +24,9 @@ namespace PosAgent.ViewModels.Product
         public string CategoryName => _model.CategoryName;
         public string ThumbnailImageUrl => _model.ThumbnailImageUrl;
         
-        public ProductDetailViewModel(ItemSummary model, IItemFacade itemFacade, Func<Task> onStatusUpdated)
+        public ProductDetailViewModel(ItemSummary model, IItemFacade itemFacade, Func<Task> onStatusUpdated, Action<string> onStatusFailed)
         {
+            _onStatusFailed = onStatusFailed;
             _model = model;
             _itemFacade = itemFacade;
             _onStatusUpdated = onStatusUpdated;
@@ -105,6 +107,7 @@ namespace PosAgent.ViewModels.Product
                     // 전체 상품 목록 새로고침하여 카운트 정확성 보장
                     await _onStatusUpdated();
                 }
+                else _onStatusFailed(response.Message);
             }
             finally
             {

@@ -234,7 +234,8 @@ namespace PosAgent.ViewModels.Product
                 DisplayedProducts.Add(new ProductDetailViewModel(
                     product,
                     _itemFacade,
-                    async () => await LoadAllDataAsync()
+                    async () => await LoadAllDataAsync(),
+                    message => ShowToastMessage("WarningIcon", message)
                 ));
             }
 
