@@ -73,6 +73,10 @@ namespace PosAgent.UI.Views.Setting
 
             UpdateSoundUI(_viewModel.SoundVolumeLevel);
             UpdateRepeatUI(_viewModel.RepeatCount);
+            // 저장된 카운터 값으로 시작
+            AutoOrderPickupMinute.Text = _viewModel.AutoOrderPickupMinute;
+            OrderSheetPrintCount.Text = _viewModel.OrderSheetPrintCount;
+            DefaultDeliveryPickupMinute.Text = _viewModel.DefaultDeliveryPickupMinute;
         }
 
         
