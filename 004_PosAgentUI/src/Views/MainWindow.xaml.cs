@@ -62,8 +62,15 @@ namespace PosAgent.UI.Views
             bool restored = _previousWindowState == WindowState.Minimized && WindowState != WindowState.Minimized;
             _previousWindowState = WindowState;
 
+            // 최소화 중에는 플로팅 윈도우가 메인 창을 대신함
+            if (WindowState == WindowState.Minimized)
+                Common.FloatingWindow.Instance.Show();
+
             if (!restored) 
                 return;
+
+            Common.FloatingWindow.Instance.Hide();
+            Common.FloatingWindow.Instance.HideNewOrderBadge();
 
             //현재 프레임의 콘텐츠가 OrderPage가 아닌 경우 스킵
             if (MainFrame.Content is not OrderPage)

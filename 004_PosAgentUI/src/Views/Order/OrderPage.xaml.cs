@@ -147,6 +147,9 @@ namespace PosAgent.UI.Views.Order
 					
 					//신규 주문인경우 헤더 벨 아이콘 표시
 					HeaderControl.HasNewOrder();
+					// 최소화 중이면 플로팅 윈도우에 신규 주문 표시
+					if (Window.GetWindow(this)?.WindowState == WindowState.Minimized)
+						Views.Common.FloatingWindow.Instance.ShowNewOrderBadge();
 				});
 			};
 
