@@ -56,14 +56,6 @@ namespace PosAgent.Services.Pos
         void PrintSalesClosingReport(string storeName, Models.Shop.DailySalesClosingResponse closing);
 
         /// <summary>
-        /// OKPOS_KIS への注文データ送信
-        /// </summary>
-        /// <param name="orderGetDetailData">注文詳細データ</param>
-        /// <param name="orderSeq">注文番号シーケンス</param>
-        /// <param name="isSales">売上対象フラグ</param>
-        void SendOrderForOkposKis(OrderDetailResponse orderGetDetailData, int orderSeq, bool isSales);
-
-        /// <summary>
         /// UPCloud への注文データ送信（非同期）
         /// </summary>
         /// <param name="orderGetDetailData">注文詳細データ</param>

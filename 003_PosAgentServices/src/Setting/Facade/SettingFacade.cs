@@ -19,6 +19,8 @@ namespace PosAgent.Services.Setting.Facade
         public SettingFacade(IPosService posService)
         {
             _posService = posService;
+            // 起動時に保存済みのプリンタ設定を POS サービスへ渡す。
+            _posService.SetPrinters(LoadPrinterSettingsAsync().Result);
         }
 
         public string? GetValue(string key)
