@@ -78,8 +78,13 @@ namespace PosAgent.Services.Pos
 
         public void PrintOrderSheet(OrderDetailResponse order)
         {
-            var lines = new List<ReceiptLine> { ReceiptLine.Title("注文書"), ReceiptLine.Center(order.ViewOrderWhereNo, ReceiptLineSize.Large) };
-            lines.AddRange(Header(order));
+            var lines = new List<ReceiptLine>
+            {
+                ReceiptLine.Title("注文書"),
+                ReceiptLine.Center(order.ViewOrderWhereNo, ReceiptLineSize.Large),
+                ReceiptLine.Center(order.ViewOrderFullTime),
+                ReceiptLine.SingleRule,
+            };
             lines.AddRange(Items(order, false));
             if (!order.IsWhiteSpaceViewOrderMemo)
                 lines.AddRange(new[] { ReceiptLine.SingleRule, ReceiptLine.Line(order.ViewOrderMemo, ReceiptLineSize.Medium) });
@@ -225,7 +230,7 @@ namespace PosAgent.Services.Pos
 
         /// <summary>品目行: 数量は36桁目、値は行末に右寄せ。</summary>
         private static string Row(string name, string? qty, string? value) =>
-            name + Spaces(36 - Cols(name) - Cols(qty)) + qty + Spaces(TextWidth - 36 - Cols(value)) + value;
+            name + Spaces(36 - Cols(name) - Cols(qty)) + (qty + Spaces(TextWidth - 36 - Cols(value)) + value).TrimEnd();
 
         private static int Cols(string? text) => (text ?? "").Sum(c => c < 0x100 ? 1 : 2);
 
