@@ -106,6 +106,8 @@ namespace PosAgent.ViewModels.Order
         {
             SearchDate = date;
             var response = await _orderFacade.GetOrdersAsync(AppState.Instance.ShopInfo.ShopCode, date, date);
+            // A slower answer for a day chosen before must not replace the list of the day chosen since.
+            if (date != SearchDate) return;
             _allOrders = response.IsSuccess && response.Data != null ? response.Data : new List<OrderSummary>();
             if (!response.IsSuccess) ShowToastMessage("WarningIcon", response.Message);
             SelectedOrder = null;
