@@ -34,7 +34,7 @@ public class PrintTests
     }
 
     /// <summary>Runs socat as the printer on COM{port} in the working directory; gives what it was sent.</summary>
-    private static string Printed(int port, Action print)
+    internal static string Printed(int port, Action print)
     {
         string link = $"COM{port}", file = Path.GetFullPath($"printer{port}.bin");
         File.Delete(link);

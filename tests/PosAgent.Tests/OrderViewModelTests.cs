@@ -1,0 +1,175 @@
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using PosAgent.Models.Order;
+using PosAgent.Models.Setting;
+using PosAgent.Models.Socket;
+using PosAgent.Services.Order.Facade;
+using PosAgent.Services.Pickup.Facade;
+using PosAgent.Services.Setting.Facade;
+using PosAgent.Services.Shop.Facade;
+using PosAgent.Services.Socket.Facade;
+using PosAgent.ViewModels.Order;
+using Xunit;
+
+namespace PosAgent.Tests;
+
+/// <summary>The order screen's jobs through OrderViewModel on the real facades, against the stand-ins.</summary>
+public class OrderViewModelTests
+{
+    private static readonly OrderListViewModel List = OrderListViewModel.Instance();
+
+    /// <summary>Logs in and opens the order screen (InitializeView); waits for the socket, and for the locker when it is on.</summary>
+    private static async Task<(ServiceProvider App, OrderViewModel Vm)> OpenAsync(StandInServer server, bool locker = false)
+    {
+        var app = await AppServices.LoginAsync();
+        await app.GetRequiredService<ISettingFacade>().SavePickupSettingAsync(new PickupSetting { Enabled = locker, Host = "127.0.0.1", Port = new Uri(server.Url).Port, HealthCheckSeconds = 1 });
+        var connected = new TaskCompletionSource();
+        app.GetRequiredService<ISocketFacade>().OnConnectionStatusChanged += (status, _) => { if (status == ConnectionStatus.Connected) connected.TrySetResult(); };
+        var vm = app.GetRequiredService<OrderViewModel>();
+        vm.InitializeView();
+        await connected.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.True(await AppServices.Until(() => !locker || app.GetRequiredService<IPickupFacade>().IsConnected), "locker not connected");
+        return (app, vm);
+    }
+
+    /// <summary>The customer places an order of two I1 at the stand-in; gives its number.</summary>
+    private static async Task<string> PlaceOrderAsync(StandInServer server)
+    {
+        using var http = new HttpClient();
+        var body = new StringContent("""{"shopCode":"S0001","items":[{"shopItemId":"I1","qty":2}]}""", Encoding.UTF8, "application/json");
+        var answer = JObject.Parse(await (await http.PostAsync(server.Url + "/customer/orders", body)).Content.ReadAsStringAsync());
+        return (string)answer["data"]!["orderNo"]!;
+    }
+
+    /// <summary>Picks the tab and the order's card as the user does, and waits for its detail.</summary>
+    private static async Task SelectAsync(OrderViewModel vm, string orderNo, int tab)
+    {
+        vm.TabChangedCommand.Execute(vm.Tabs[tab]);
+        Assert.True(await AppServices.Until(() => List.Orders.Any(o => o.OrderId == orderNo)), "order not in the tab");
+        List.SelectedOrder = List.Orders.First(o => o.OrderId == orderNo);
+        Assert.True(await AppServices.Until(() => vm.SelectedOrderDetail?.OrderNo == orderNo), "detail not loaded");
+    }
+
+    private static async Task<OrderDetailResponse> DetailAsync(ServiceProvider app, string orderNo) =>
+        (await app.GetRequiredService<IOrderFacade>().GetOrderDetailAsync(orderNo)).Data!;
+
+    private static async Task<bool> StatusBecomes(ServiceProvider app, string orderNo, string status)
+    {
+        for (int i = 0; i < 250 && (await DetailAsync(app, orderNo)).OrderStatus != status; i++) await Task.Delay(20);
+        return (await DetailAsync(app, orderNo)).OrderStatus == status;
+    }
+
+    /// <summary>Exits as the app does: disconnects the socket, locker and machine before OnCloseApp.</summary>
+    private static async Task CloseAsync(ServiceProvider app, OrderViewModel vm)
+    {
+        bool closed = false;
+        vm.OnCloseApp += () => closed = true;
+        vm.CloseAppCommand.Execute(null);
+        Assert.True(await AppServices.Until(() => closed));
+        await app.DisposeAsync();
+    }
+
+    [Fact]
+    public void CustomerOrderReachesTheListThroughTheSocketWithTheAlert() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        var (app, vm) = await OpenAsync(server);
+        NotificationSoundSetting? sound = null;
+        bool refreshed = false;
+        vm.PlayNotificationSoundRequested += s => sound = s;
+        vm.OnOrderRefreshed += () => refreshed = true;
+
+        var orderNo = await PlaceOrderAsync(server);
+
+        Assert.True(await AppServices.Until(() => List.Orders.Any(o => o.OrderId == orderNo) && sound != null));
+        Assert.True(refreshed);
+        Assert.Equal((await app.GetRequiredService<ISettingFacade>().LoadNotificationSoundAsync("pickup")).FileName, sound!.FileName);
+        var card = List.Orders.First(o => o.OrderId == orderNo);
+        Assert.Equal("주문 접수 필요", card.TimeDescription);
+        Assert.Equal("앱오더", card.OrderWhere);
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
+    public void RejectSendsThePickedKoreanReasonAsItsEnumValue() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        var (app, vm) = await OpenAsync(server);
+        var orderNo = await PlaceOrderAsync(server);
+        await SelectAsync(vm, orderNo, 0);
+
+        vm.OpenPopupOrderRejectCommand.Execute(null);
+        vm.SelectedReason = "품절";
+        vm.RejectOrderCommand.Execute(null);
+
+        Assert.True(await StatusBecomes(app, orderNo, "CANCELLED"));
+        Assert.Equal("SOLD_OUT 품절", (await DetailAsync(app, orderNo)).OrderLogs.Last().Note);
+        Assert.False(vm.IsPopupOrderReject);
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
+    public void CancelIsRefusedForAPosOrderAndDoneForAnAppOrder() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        var (app, vm) = await OpenAsync(server);
+        var toasts = new List<string>();
+        vm.SetToastMessage += t => toasts.Add(t.Message);
+
+        // The seed's SHOP_POS order waits in the pickup tab.
+        vm.TabChangedCommand.Execute(vm.Tabs[1]);
+        Assert.True(await AppServices.Until(() => List.Orders.Any(o => o.OrderSource == "SHOP_POS")));
+        var posOrder = List.Orders.First(o => o.OrderSource == "SHOP_POS").OrderId;
+        await SelectAsync(vm, posOrder, 1);
+        vm.OpenPopupOrderCancelCommand.Execute(null);
+        Assert.False(vm.IsPopupOrderCancel);
+        Assert.Contains("Please cancel POS orders directly on the POS.", toasts);
+
+        var orderNo = await PlaceOrderAsync(server);
+        await app.GetRequiredService<IOrderFacade>().AcceptOrderAsync(orderNo, 10);
+        vm.CheckOrderCommand.Execute(null);
+        await SelectAsync(vm, orderNo, 0);
+        vm.OpenPopupOrderCancelCommand.Execute(null);
+        Assert.True(vm.IsPopupOrderCancel);
+        vm.SelectedReason = "주문이 밀려 있어서 취소";
+        vm.CancelOrderCommand.Execute(null);
+
+        Assert.True(await StatusBecomes(app, orderNo, "CANCELLED"));
+        Assert.Equal("OTHER 주문이 밀려 있어서 취소", (await DetailAsync(app, orderNo)).OrderLogs.Last().Note);
+        Assert.Equal("READY", (await DetailAsync(app, posOrder)).OrderStatus);
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
+    public void CompleteAllDonesTheWaitingOrders() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        var (app, vm) = await OpenAsync(server);
+        Assert.True(await AppServices.Until(() => vm.Tabs[1].Count == 1));
+
+        vm.OpenCompletePickupAllCommand.Execute(null);
+        Assert.True(vm.IsPopupCompletePickupAll);
+        Assert.Contains("1", vm.CompletePickupAllMessage);
+        vm.ConfirmPopupCompletePickupAllCommand.Execute(null);
+
+        Assert.True(await AppServices.Until(() => vm.Tabs[0].Count == 1 && vm.Tabs[1].Count == 0 && vm.Tabs[2].Count == 2));
+        Assert.False(vm.IsPopupCompletePickupAll);
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
+    public void PauseSetsTheShopOperatingStatusAndTheSocketReportsIt() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        var (app, vm) = await OpenAsync(server);
+        string? pushed = null;
+        app.GetRequiredService<ISocketFacade>().OnShopOperatingStatusChanged += p => pushed = p.NewStatus;
+
+        vm.SetPauseOrderTime("30분");
+
+        Assert.True(await AppServices.Until(() => pushed == "PAUSE" && vm.OperatingStatus == "PAUSE"));
+        Assert.Equal("PAUSE", (await app.GetRequiredService<IShopFacade>().GetShopAsync("S0001")).Data!.OperatingStatus);
+        await CloseAsync(app, vm);
+    });
+}
