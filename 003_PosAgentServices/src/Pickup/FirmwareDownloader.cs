@@ -35,7 +35,7 @@ namespace PosAgent.Services.Pickup
     public class FirmwareDownloader : IFirmwareDownloader
     {
         /// <summary>S3 pickup-edge/firmware 경로의 공통 base URL.</summary>
-        private const string FirmwareBaseUrl = "https://norvovex-pos-agent-deploy.s3.ap-northeast-2.amazonaws.com/pickup-edge/firmware/";
+        private static string FirmwareBaseUrl => Environment.GetEnvironmentVariable("POSAGENT_FIRMWARE_URL") ?? "https://norvovex-pos-agent-deploy.s3.ap-northeast-2.amazonaws.com/pickup-edge/firmware/";
 
         /// <summary>
         /// 펌웨어 매니페스트 URL(S3). 운영: latest.json, 그 외 환경: dev/latest.json.
