@@ -6,6 +6,17 @@ using Xunit;
 
 namespace PosAgent.Tests;
 
+internal static class TestProcess
+{
+    /// <summary>
+    /// The registry stand-in keeps its file under LocalApplicationData: give each test run its
+    /// own, so runs never share settings with each other or with the user's.
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void UseOwnDataFolder() =>
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), $"posagent-tests-{Environment.ProcessId}"));
+}
+
 /// <summary>
 /// The stand-in app on a free loopback port, with the program's address settings pointed at it;
 /// stopped on dispose.
