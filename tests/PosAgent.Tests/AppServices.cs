@@ -30,25 +30,27 @@ using PosAgent.ViewModels.Login;
 using PosAgent.ViewModels.Membership;
 using PosAgent.ViewModels.Order;
 using PosAgent.ViewModels.Product;
+using PosAgent.ViewModels.Setting;
 using Xunit;
 
 namespace PosAgent.Tests;
 
 /// <summary>
-/// The view models, services and facades wired as App.ConfigureServices wires them (the pages left
-/// out, since WPF does not run here), and a login through LoginViewModel against the stand-in.
+/// The view models, services and facades the screens use, registered as App.ConfigureServices
+/// registers them (pages left out), and the log-in LoginPage starts.
 /// </summary>
-public static class AppServices
+internal static class AppServices
 {
     public static ServiceProvider Build()
     {
         var services = new ServiceCollection();
         services.AddSingleton<LoginViewModel>();
         services.AddSingleton<OrderViewModel>();
+        services.AddSingleton<OrderHistoryViewModel>();
         services.AddTransient<MembershipViewModel>();
         services.AddTransient<ProductViewModel>();
         services.AddTransient<OptionViewModel>();
-
+        services.AddSingleton<SettingViewModel>();
         services.AddSingleton<IAuthService>(_ => new AuthService());
         services.AddSingleton<IPosService>(_ => new PosService());
         services.AddSingleton<IUserService>(_ => new UserService(AppState.Instance.ProjectId, AppState.Instance.AccessToken));
@@ -58,7 +60,6 @@ public static class AppServices
         services.AddSingleton<IPointService>(_ => new PointService(AppState.Instance.ProjectId, AppState.Instance.AccessToken));
         services.AddSingleton<IItemService>(_ => new ItemService(AppState.Instance.ProjectId, AppState.Instance.AccessToken));
         services.AddSingleton<IOrderService>(_ => new OrderService(AppState.Instance.ProjectId, AppState.Instance.AccessToken));
-
         services.AddSingleton<IAuthFacade, AuthFacade>();
         services.AddSingleton<IUserFacade, UserFacade>();
         services.AddSingleton<IOrderFacade, OrderFacade>();
@@ -77,30 +78,24 @@ public static class AppServices
         return services.BuildServiceProvider();
     }
 
-    /// <summary>Signs in as the seed's shop S0001 through LoginViewModel, as the login page does.</summary>
-    public static async Task<ServiceProvider> LoginAsync()
+    /// <summary>Clears the session, then runs LoginCommand with the stand-in's seed account.</summary>
+    public static async Task<LoginViewModel> LogInAsync(ServiceProvider provider, string password = "standin-pass")
     {
         RegistryUtil.SetValue("auto_login_yn", "N");
-        AppState.Instance.ShopInfo = new GetShopResponse();
-        var provider = Build();
+        (AppState.Instance.AccessToken, AppState.Instance.ProjectId, AppState.Instance.ShopInfo) = ("", "", new GetShopResponse());
         var login = provider.GetRequiredService<LoginViewModel>();
-        login.Email = "S0001";
-        login.Password = "standin-pass";
+        (login.Email, login.Password) = ("S0001", password);
         login.LoginCommand.Execute(null);
-        Assert.True(await Until(() => AppState.Instance.ShopInfo.ShopCode == "S0001" && !login.IsBusy), "login did not finish");
-        return provider;
+        await Until(() => !login.IsBusy);
+        return login;
     }
 
-    /// <summary>Polls the condition every 20 ms; false when it still fails after the timeout.</summary>
-    public static async Task<bool> Until(Func<bool> condition, int timeoutMs = 5000)
+    /// <summary>Polls for up to 5 s; a read that races the view model's own refill counts as not yet.</summary>
+    public static async Task Until(Func<bool> done)
     {
-        var end = DateTime.Now.AddMilliseconds(timeoutMs);
-        while (!condition())
-        {
-            if (DateTime.Now > end) return false;
-            await Task.Delay(20);
-        }
-        return true;
+        bool Done() { try { return done(); } catch (Exception) { return false; } }
+        for (int i = 0; i < 100 && !Done(); i++) await Task.Delay(50);
+        Assert.True(Done());
     }
 
     /// <summary>

@@ -22,14 +22,15 @@ public class OrderViewModelTests
     /// <summary>Logs in and opens the order screen (InitializeView); waits for the socket, and for the locker when it is on.</summary>
     private static async Task<(ServiceProvider App, OrderViewModel Vm)> OpenAsync(StandInServer server, bool locker = false)
     {
-        var app = await AppServices.LoginAsync();
+        var app = AppServices.Build();
+        await AppServices.LogInAsync(app);
         await app.GetRequiredService<ISettingFacade>().SavePickupSettingAsync(new PickupSetting { Enabled = locker, Host = "127.0.0.1", Port = new Uri(server.Url).Port, HealthCheckSeconds = 1 });
         var connected = new TaskCompletionSource();
         app.GetRequiredService<ISocketFacade>().OnConnectionStatusChanged += (status, _) => { if (status == ConnectionStatus.Connected) connected.TrySetResult(); };
         var vm = app.GetRequiredService<OrderViewModel>();
         vm.InitializeView();
         await connected.Task.WaitAsync(TimeSpan.FromSeconds(5));
-        Assert.True(await AppServices.Until(() => !locker || app.GetRequiredService<IPickupFacade>().IsConnected), "locker not connected");
+        await AppServices.Until(() => !locker || app.GetRequiredService<IPickupFacade>().IsConnected);
         return (app, vm);
     }
 
@@ -46,9 +47,9 @@ public class OrderViewModelTests
     private static async Task SelectAsync(OrderViewModel vm, string orderNo, int tab)
     {
         vm.TabChangedCommand.Execute(vm.Tabs[tab]);
-        Assert.True(await AppServices.Until(() => List.Orders.Any(o => o.OrderId == orderNo)), "order not in the tab");
+        await AppServices.Until(() => List.Orders.Any(o => o.OrderId == orderNo));
         List.SelectedOrder = List.Orders.First(o => o.OrderId == orderNo);
-        Assert.True(await AppServices.Until(() => vm.SelectedOrderDetail?.OrderNo == orderNo), "detail not loaded");
+        await AppServices.Until(() => vm.SelectedOrderDetail?.OrderNo == orderNo);
     }
 
     private static async Task<OrderDetailResponse> DetailAsync(ServiceProvider app, string orderNo) =>
@@ -66,7 +67,7 @@ public class OrderViewModelTests
         bool closed = false;
         vm.OnCloseApp += () => closed = true;
         vm.CloseAppCommand.Execute(null);
-        Assert.True(await AppServices.Until(() => closed));
+        await AppServices.Until(() => closed);
         await app.DisposeAsync();
     }
 
@@ -82,7 +83,7 @@ public class OrderViewModelTests
 
         var orderNo = await PlaceOrderAsync(server);
 
-        Assert.True(await AppServices.Until(() => List.Orders.Any(o => o.OrderId == orderNo) && sound != null));
+        await AppServices.Until(() => List.Orders.Any(o => o.OrderId == orderNo) && sound != null);
         Assert.True(refreshed);
         Assert.Equal((await app.GetRequiredService<ISettingFacade>().LoadNotificationSoundAsync("pickup")).FileName, sound!.FileName);
         var card = List.Orders.First(o => o.OrderId == orderNo);
@@ -119,7 +120,7 @@ public class OrderViewModelTests
 
         // The seed's SHOP_POS order waits in the pickup tab.
         vm.TabChangedCommand.Execute(vm.Tabs[1]);
-        Assert.True(await AppServices.Until(() => List.Orders.Any(o => o.OrderSource == "SHOP_POS")));
+        await AppServices.Until(() => List.Orders.Any(o => o.OrderSource == "SHOP_POS"));
         var posOrder = List.Orders.First(o => o.OrderSource == "SHOP_POS").OrderId;
         await SelectAsync(vm, posOrder, 1);
         vm.OpenPopupOrderCancelCommand.Execute(null);
@@ -146,14 +147,14 @@ public class OrderViewModelTests
     {
         await using var server = await StandInServer.StartAsync();
         var (app, vm) = await OpenAsync(server);
-        Assert.True(await AppServices.Until(() => vm.Tabs[1].Count == 1));
+        await AppServices.Until(() => vm.Tabs[1].Count == 1);
 
         vm.OpenCompletePickupAllCommand.Execute(null);
         Assert.True(vm.IsPopupCompletePickupAll);
         Assert.Contains("1", vm.CompletePickupAllMessage);
         vm.ConfirmPopupCompletePickupAllCommand.Execute(null);
 
-        Assert.True(await AppServices.Until(() => vm.Tabs[0].Count == 1 && vm.Tabs[1].Count == 0 && vm.Tabs[2].Count == 2));
+        await AppServices.Until(() => vm.Tabs[0].Count == 1 && vm.Tabs[1].Count == 0 && vm.Tabs[2].Count == 2);
         Assert.False(vm.IsPopupCompletePickupAll);
         await CloseAsync(app, vm);
     });
@@ -168,7 +169,7 @@ public class OrderViewModelTests
 
         vm.SetPauseOrderTime("30분");
 
-        Assert.True(await AppServices.Until(() => pushed == "PAUSE" && vm.OperatingStatus == "PAUSE"));
+        await AppServices.Until(() => pushed == "PAUSE" && vm.OperatingStatus == "PAUSE");
         Assert.Equal("PAUSE", (await app.GetRequiredService<IShopFacade>().GetShopAsync("S0001")).Data!.OperatingStatus);
         await CloseAsync(app, vm);
     });
