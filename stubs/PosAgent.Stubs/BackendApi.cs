@@ -211,10 +211,15 @@ public class BackendApi
         {
             var text = await new StreamReader(http.Request.Body).ReadToEndAsync();
             var c = new BackendCall(http, text.Length > 0 ? JObject.Parse(text) : new JObject());
-            object? result;
-            lock (_s) result = Authorize(c, token, project) ?? handle(c);
-            return Results.Content(JsonConvert.SerializeObject(result is Fail f
-                ? new { code = f.Code, message = f.Code, data = (object?)null } : new { code = "SUCCESS", message = "OK", data = result }), "application/json");
+            string json;
+            // Serialised under the lock too: the answer may be an order another request is changing.
+            lock (_s)
+            {
+                var result = Authorize(c, token, project) ?? handle(c);
+                json = JsonConvert.SerializeObject(result is Fail f
+                    ? new { code = f.Code, message = f.Code, data = (object?)null } : new { code = "SUCCESS", message = "OK", data = result });
+            }
+            return Results.Content(json, "application/json");
         });
 
     private Fail? Authorize(BackendCall c, bool token, bool project)

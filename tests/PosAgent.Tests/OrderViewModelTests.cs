@@ -1,6 +1,7 @@
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using PosAgent.Core.Utils;
 using PosAgent.Models.Order;
 using PosAgent.Models.Setting;
 using PosAgent.Models.Socket;
@@ -9,6 +10,7 @@ using PosAgent.Services.Pickup.Facade;
 using PosAgent.Services.Setting.Facade;
 using PosAgent.Services.Shop.Facade;
 using PosAgent.Services.Socket.Facade;
+using PosAgent.Stubs;
 using PosAgent.ViewModels.Order;
 using Xunit;
 
@@ -55,10 +57,29 @@ public class OrderViewModelTests
     private static async Task<OrderDetailResponse> DetailAsync(ServiceProvider app, string orderNo) =>
         (await app.GetRequiredService<IOrderFacade>().GetOrderDetailAsync(orderNo)).Data!;
 
-    private static async Task<bool> StatusBecomes(ServiceProvider app, string orderNo, string status)
+    /// <summary>Polls an answer from the stand-in for up to 5 s.</summary>
+    private static async Task<bool> Eventually(Func<Task<bool>> done)
     {
-        for (int i = 0; i < 250 && (await DetailAsync(app, orderNo)).OrderStatus != status; i++) await Task.Delay(20);
-        return (await DetailAsync(app, orderNo)).OrderStatus == status;
+        for (int i = 0; i < 250; i++, await Task.Delay(20))
+            if (await done()) return true;
+        return false;
+    }
+
+    private static Task<bool> StatusBecomes(ServiceProvider app, string orderNo, string status) =>
+        Eventually(async () => (await DetailAsync(app, orderNo)).OrderStatus == status);
+
+    /// <summary>Whether the locker holds the order (by its 4-digit number) as registered or ready.</summary>
+    private static Task<bool> AtLocker(StandInServer server, string simpleId, bool held = true) => Eventually(async () =>
+    {
+        using var http = new HttpClient();
+        return JArray.Parse(await http.GetStringAsync(server.Url + "/pickup/orders/active")).Any(o => (string?)o["orderNo"] == simpleId) == held;
+    });
+
+    /// <summary>The locker's user at the stand-in: scans the order in, or takes it out.</summary>
+    private static async Task AtLockerUser(StandInServer server, string simpleId, string action)
+    {
+        using var http = new HttpClient();
+        (await http.PostAsync($"{server.Url}/standin/pickup/orders/{simpleId}/{action}", null)).EnsureSuccessStatusCode();
     }
 
     /// <summary>Exits as the app does: disconnects the socket, locker and machine before OnCloseApp.</summary>
@@ -89,6 +110,63 @@ public class OrderViewModelTests
         var card = List.Orders.First(o => o.OrderId == orderNo);
         Assert.Equal("주문 접수 필요", card.TimeDescription);
         Assert.Equal("앱오더", card.OrderWhere);
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
+    public void AcceptPrintsTheKitchenTicketReachesUPCloudAndRegistersAtTheLocker() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        RegistryUtil.SetValue("setting_printer_json", "[{\"portNum\":45,\"portSpeed\":7}]");
+        RegistryUtil.SetValue("order_sheet_auto_print_yn", "Y");
+        RegistryUtil.SetValue("order_sheet_print_count", "1장");
+        var (app, vm) = await OpenAsync(server, locker: true);
+        var orderNo = await PlaceOrderAsync(server);
+        await SelectAsync(vm, orderNo, 0);
+        var ui = SynchronizationContext.Current!;
+
+        // The printer waits on a worker thread while the accept runs here, on the UI loop.
+        string printed = await Task.Run(() => PrintTests.Printed(45, () => ui.Post(_ => vm.AcceptOrderCommand.Execute("15분"), null)));
+
+        var detail = await DetailAsync(app, orderNo);
+        Assert.Equal(("PREPARING", 15), (detail.OrderStatus, detail.ReadyTime));
+        Assert.Contains("注文書", printed);
+        Assert.Contains(detail.ViewOrderWhereNo, printed);
+        await AppServices.Until(() => { lock (UPCloudStandIn.Received) return UPCloudStandIn.Received.Any(o => o.OrderKey == orderNo); });
+        Assert.True(await AtLocker(server, detail.ViewSimpleId));
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
+    public void RequestPickupThenCompleteByHandAndThroughLockerEvents() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        var (app, vm) = await OpenAsync(server, locker: true);
+        var byHand = await PlaceOrderAsync(server);
+        await SelectAsync(vm, byHand, 0);
+        vm.AcceptOrderCommand.Execute("10분");
+        Assert.True(await StatusBecomes(app, byHand, "PREPARING"));
+        var simpleId = (await DetailAsync(app, byHand)).ViewSimpleId;
+        Assert.True(await AtLocker(server, simpleId));
+
+        vm.RequestPickupCommand.Execute(null);
+        Assert.True(await StatusBecomes(app, byHand, "READY"));
+        await SelectAsync(vm, byHand, 1);
+        vm.CompleteOrderCommand.Execute(null);
+        Assert.True(await StatusBecomes(app, byHand, "DONE"));
+        Assert.True(await AtLocker(server, simpleId, held: false));
+
+        var byLocker = await PlaceOrderAsync(server);
+        await SelectAsync(vm, byLocker, 0);
+        vm.AcceptOrderCommand.Execute("10분");
+        simpleId = (await DetailAsync(app, byLocker)).ViewSimpleId;
+        Assert.True(await AtLocker(server, simpleId));
+        await AtLockerUser(server, simpleId, "scanned");
+        Assert.True(await StatusBecomes(app, byLocker, "READY"));
+        await AtLockerUser(server, simpleId, "taken");
+        Assert.True(await StatusBecomes(app, byLocker, "DONE"));
+        // Once connected and its version known, the locker is brought to the feed's latest firmware.
+        await AppServices.Until(() => app.GetRequiredService<IPickupFacade>().LastKnownVersion == "1.2.0");
         await CloseAsync(app, vm);
     });
 
