@@ -14,7 +14,7 @@ internal static class TestProcess
     /// </summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void UseOwnDataFolder() =>
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), $"posagent-tests-{Environment.ProcessId}"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"posagent-tests-{Environment.ProcessId}")).FullName);
 }
 
 /// <summary>
