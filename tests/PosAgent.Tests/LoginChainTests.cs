@@ -1,9 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using PosAgent.Core.App;
 using PosAgent.Core.Utils;
-using PosAgent.Services.Auth.API;
 using PosAgent.Services.Auth.Facade;
-using PosAgent.Services.Shop.API;
 using PosAgent.Services.Shop.Facade;
 using Xunit;
 
@@ -12,21 +10,11 @@ namespace PosAgent.Tests;
 /// <summary>The login chain below LoginViewModel, through the services wired as App.ConfigureServices wires them.</summary>
 public class LoginChainTests
 {
-    private static ServiceProvider Services()
-    {
-        var services = new ServiceCollection();
-        services.AddSingleton<IAuthService>(_ => new AuthService());
-        services.AddTransient<IShopService>(_ => new ShopService(AppState.Instance.ProjectId, AppState.Instance.AccessToken));
-        services.AddSingleton<IAuthFacade, AuthFacade>();
-        services.AddTransient<IShopFacade, ShopFacade>();
-        return services.BuildServiceProvider();
-    }
-
     [Fact]
     public async Task SignInThenProjectThenShopGivesTokenProjectAndApiKey()
     {
         await using var server = await StandInServer.StartAsync();
-        using var provider = Services();
+        using var provider = AppServices.Build();
         var auth = provider.GetRequiredService<IAuthFacade>();
 
         var signIn = await auth.LoginAsync("S0001", "standin-pass");
@@ -48,7 +36,7 @@ public class LoginChainTests
     public async Task WrongPasswordFailsWithTranslatedMessage()
     {
         await using var server = await StandInServer.StartAsync();
-        using var provider = Services();
+        using var provider = AppServices.Build();
 
         var signIn = await provider.GetRequiredService<IAuthFacade>().LoginAsync("S0001", "wrong");
 
