@@ -26,6 +26,11 @@ public partial class PopupOrderCancel : UserControl
     public PopupOrderCancel()
     {
         InitializeComponent();
+        // 열릴 때마다 선택을 비운다 (ViewModel도 열 때 사유를 비운다).
+        IsVisibleChanged += (_, _) =>
+        {
+            if (IsVisible) foreach (var tb in ButtonPanel.Children.OfType<ToggleButton>()) tb.IsChecked = false;
+        };
     }
 
     public ICommand ClosePopupOrderCancelCommand

@@ -54,6 +54,14 @@ namespace PosAgent.UI.Controls
         public PopupOrderReject()
         {
             InitializeComponent();
+            // 열릴 때마다 선택과 입력을 비운다 (ViewModel도 열 때 사유를 비운다).
+            IsVisibleChanged += (_, _) =>
+            {
+                if (!IsVisible) return;
+                foreach (var tb in ButtonPanel.Children.OfType<System.Windows.Controls.Primitives.ToggleButton>()) tb.IsChecked = false;
+                InputTextBox.Text = string.Empty;
+                DirectInputGrid.Visibility = Visibility.Collapsed;
+            };
         }
 
         // ToggleButton 체크 이벤트 핸들러 (XAML에서 등록)
