@@ -138,6 +138,45 @@ public class OrderViewModelTests
     });
 
     [Fact]
+    public void ClearingTheSelectionClearsTheDetailAndTheNextCardShowsItsOwn() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        var (app, vm) = await OpenAsync(server);
+        var first = await PlaceOrderAsync(server);
+        var second = await PlaceOrderAsync(server);
+        await SelectAsync(vm, first, 0);
+
+        List.SelectedOrder = null;
+        Assert.Null(vm.SelectedOrderDetail);
+        await SelectAsync(vm, second, 0);
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
+    public void AcceptMinutesStartFromTheStoredSettingOnEachSelection() => AppServices.OnUiThread(async () =>
+    {
+        await using var server = await StandInServer.StartAsync();
+        RegistryUtil.SetValue("auto_order_pickup_minute", "15분");
+        var (app, vm) = await OpenAsync(server);
+        var first = await PlaceOrderAsync(server);
+        var second = await PlaceOrderAsync(server);
+        await SelectAsync(vm, first, 0);
+        Assert.Equal("15분", vm.PickupRequestMinute);
+
+        // −/+ change it for this order, and a refresh of the list keeps that.
+        vm.PickupRequestMinute = "20분";
+        vm.CheckOrderCommand.Execute(null);
+        await AppServices.Until(() => vm.CheckOrderCommand.CanExecute(null));
+        Assert.Equal("20분", vm.PickupRequestMinute);
+
+        // SettingPage stores a new value; the next order picked starts from it.
+        RegistryUtil.SetValue("auto_order_pickup_minute", "25분");
+        await SelectAsync(vm, second, 0);
+        Assert.Equal("25분", vm.PickupRequestMinute);
+        await CloseAsync(app, vm);
+    });
+
+    [Fact]
     public void RequestPickupThenCompleteByHandAndThroughLockerEvents() => AppServices.OnUiThread(async () =>
     {
         await using var server = await StandInServer.StartAsync();

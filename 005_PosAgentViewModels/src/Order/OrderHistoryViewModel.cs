@@ -11,7 +11,7 @@ namespace PosAgent.ViewModels.Order
 {
     /// <summary>
     /// Order history of one day (picked within the last 12 months by PopupDatePicker), filtered by
-    /// status, with the selected order's detail and its reprint.
+    /// status, with the selected order's detail and its reprint. OrderHistoryPage loads the day each time it is shown.
     /// </summary>
     public class OrderHistoryViewModel : BaseViewModel
     {
@@ -95,8 +95,6 @@ namespace PosAgent.ViewModels.Order
                 new RelayCommand(() => _printFacade.PrintReceipt(AppState.Instance.ShopInfo.Name, SelectedOrderDetail!)),
                 new RelayCommand(() => _printFacade.PrintSummaryReceipt(AppState.Instance.ShopInfo.Name, SelectedOrderDetail!)),
                 new RelayCommand(() => IsPopupPrintOptions = false));
-
-            _ = LoadOrdersAsync(DateTime.Today);
         }
 
         /// <summary>

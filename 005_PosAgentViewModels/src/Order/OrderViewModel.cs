@@ -46,6 +46,7 @@ namespace PosAgent.ViewModels.Order
         private List<OrderSummary> _orders = new();
         private bool _isLoading;
         private Timer? _resumeTimer;
+        private string? _viewingOrderNo;
 
         public event Action<ViewToastMessageInfo>? SetToastMessage;
         public event Action? OnNavigatedToOrderHistory;
@@ -62,8 +63,13 @@ namespace PosAgent.ViewModels.Order
         public List<LeftMenuViewModel> LeftMenuItems { get; }
         public PrintOptionsPopupViewModel PrintOptions { get; }
 
-        /// <summary>접수 시 준비 시간 초기값 ("N분", 설정 auto_order_pickup_minute).</summary>
-        public string PickupRequestMinute => $"{PickupMinuteSetting.ResolveAutoOrderPickupMinutes(_settingFacade)}분";
+        private string _pickupRequestMinute = string.Empty;
+        /// <summary>접수 시 준비 시간 ("N분"): 주문을 고를 때마다 설정 auto_order_pickup_minute에서 시작하고, −/+가 바꾼다.</summary>
+        public string PickupRequestMinute
+        {
+            get => _pickupRequestMinute;
+            set { _pickupRequestMinute = value; OnPropertyChanged(); }
+        }
 
         private OrderDetailResponse? _selectedOrderDetail;
         public OrderDetailResponse? SelectedOrderDetail
@@ -223,7 +229,8 @@ namespace PosAgent.ViewModels.Order
                 new RelayCommand(() => IsPopupPrintOptions = false));
 
             CheckOrderCommand = new RelayCommand(async () => await LoadOrders(), () => !_isLoading);
-            ViewOrderCommand = new RelayCommand<string>(async orderNo => await ViewOrder(orderNo));
+            // 빈 주문번호는 현재 주문을 다시 조회한다 (창 복원 시)
+            ViewOrderCommand = new RelayCommand<string>(async orderNo => await ViewOrder(string.IsNullOrEmpty(orderNo) ? SelectedOrderDetail?.OrderNo : orderNo));
             TabChangedCommand = new RelayCommand<FilterViewModel>(SelectTab);
             FilterOrderByCommand = new RelayCommand(() => { IsFilterOrderByDesc = !IsFilterOrderByDesc; ApplyFilter(); });
 
@@ -413,11 +420,12 @@ namespace PosAgent.ViewModels.Order
         };
 
         /// <summary>
-        /// 주문 상세 조회; 빈 주문번호는 현재 주문을 다시 조회한다 (창 복원 시).
+        /// 주문 상세 조회; 주문번호가 없으면 (선택 해제) 상세를 비운다. 마지막으로 요청한 주문이 아닌 응답은 버린다.
         /// </summary>
         private async Task ViewOrder(string? orderNo)
         {
-            if (string.IsNullOrEmpty(orderNo)) orderNo = SelectedOrderDetail?.OrderNo;
+            if (orderNo != _viewingOrderNo) PickupRequestMinute = $"{PickupMinuteSetting.ResolveAutoOrderPickupMinutes(_settingFacade)}분";
+            _viewingOrderNo = orderNo;
             if (string.IsNullOrEmpty(orderNo))
             {
                 SelectedOrderDetail = null;
@@ -425,6 +433,7 @@ namespace PosAgent.ViewModels.Order
             }
 
             var response = await _orderFacade.GetOrderDetailAsync(orderNo);
+            if (orderNo != _viewingOrderNo) return;
             if (response.IsSuccess) SelectedOrderDetail = response.Data;
             else ShowToastMessage("WarningIcon", response.Message);
         }

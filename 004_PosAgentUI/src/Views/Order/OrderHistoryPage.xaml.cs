@@ -39,6 +39,8 @@ namespace PosAgent.UI.Views.Order
             this.DataContext = _viewModel;
             
             _viewModel.SetToastMessage += info => ToastMessageControl.Show(info);
+            // 보일 때마다 (주문 내역 버튼, 좌측 메뉴) 고른 날의 주문을 다시 불러온다
+            IsVisibleChanged += (_, e) => { if ((bool)e.NewValue) _ = _viewModel.LoadOrdersAsync(_viewModel.SearchDate); };
         }
 
         #endregion
