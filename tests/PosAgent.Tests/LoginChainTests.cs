@@ -1,6 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using PosAgent.Core.App;
 using PosAgent.Core.Utils;
+using PosAgent.Models.Auth;
 using PosAgent.Services.Auth.Facade;
 using PosAgent.Services.Shop.Facade;
 using Xunit;
@@ -43,5 +45,24 @@ public class LoginChainTests
         Assert.False(signIn.IsSuccess);
         Assert.Equal("UNAUTHORIZED", signIn.Code);
         Assert.Equal("Unauthorized user.", signIn.Message);
+    }
+
+    [Fact]
+    public void ATokenWithAUtcExpiryAnHourAwayIsValidOnAClockAheadOfUtc()
+    {
+        string? zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Seoul");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            var signIn = JsonConvert.DeserializeObject<PostSignInResponse>($"{{\"token\":\"t\",\"expiresAt\":\"{DateTime.UtcNow.AddHours(1):yyyy-MM-ddTHH:mm:ssZ}\"}}")!;
+
+            Assert.True(signIn.IsSucceed());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 }

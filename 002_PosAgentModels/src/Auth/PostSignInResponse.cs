@@ -28,9 +28,9 @@ namespace PosAgent.Models.Auth
         /// </summary>
         public bool IsSucceed()
         {
-            // ExpiresAt is compared to local DateTime.Now, so a UTC expiry read as local time
-            // shifts the cutoff by the machine's offset.
-            return !string.IsNullOrEmpty(Token) && ExpiresAt > DateTime.Now;
+            // Compared in UTC: a UTC expiry stays as it is, and one without an offset counts as
+            // local time.
+            return !string.IsNullOrEmpty(Token) && ExpiresAt.ToUniversalTime() > DateTime.UtcNow;
         }
     }
 }

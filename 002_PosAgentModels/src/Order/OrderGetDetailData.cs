@@ -739,8 +739,17 @@ namespace PosAgent.Models.Order
             }
         }
 
-        // 주문 취소 표시 - 취소일 및 결제 취소 표시
-        public string ViewCanceledDateReason => System.DateTime.TryParse(IsDeliveryOrder() ? DeliveryDatetime : OrderDatetime, out var date) ? $"{date:yy.MM.dd} 고객 요청 결제 취소 완료" : string.Empty;
+        // 주문 취소 표시 - 취소일 및 취소 사유 표시: the date of the cancel stamp that ViewCancelledTime
+        // shows, and the reason of the cancel code.
+        public string ViewCanceledDateReason
+        {
+            get
+            {
+                var stamps = IsDeliveryOrder() ? DeliveryStatusCodeDate : OrderStatusCodeDate;
+                var t = new[] { "9999", "AC9999", "UC9999" }.Select(c => stamps.TryGetValue(c, out var s) && long.TryParse(s, out var v) ? v : (long?)null).FirstOrDefault(v => v.HasValue);
+                return t.HasValue ? $"{DateTimeOffset.FromUnixTimeSeconds(t.Value).ToLocalTime():yy.MM.dd} {ViewCancelledReason} 결제 취소 완료" : string.Empty;
+            }
+        }
 
         // 주문 상태
         public string GetOrderStatus()
