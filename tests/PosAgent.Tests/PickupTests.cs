@@ -3,6 +3,7 @@ using PosAgent.Core.App;
 using PosAgent.Models.Order;
 using PosAgent.Models.Pickup;
 using PosAgent.Models.Setting;
+using PosAgent.Services.Machine.Facade;
 using PosAgent.Services.Pickup;
 using PosAgent.Services.Pickup.Facade;
 using PosAgent.Services.Pos;
@@ -92,5 +93,23 @@ public class PickupTests
             Assert.Equal(FirmwareAutoUpdateResult.SkippedUpToDate, await provider.GetRequiredService<IFirmwareAutoUpdater>().TryAutoUpdateAsync());
             await pickup.DisconnectAsync();
         }
+    }
+
+    [Fact]
+    public async Task MachineHealthPollThatEndsAfterDisconnectLeavesItDisconnected()
+    {
+        await using var server = await StandInServer.StartAsync();
+        var setting = new SettingFacade(new PosService());
+        await setting.SaveMachineSettingAsync(new MachineSetting { Enabled = true, Host = "127.0.0.1", Port = new Uri(server.Url).Port, HealthCheckSeconds = 1 });
+        var machine = new MachineFacade(setting);
+        await machine.ConnectAsync();
+        Assert.True(machine.IsActive);
+
+        var poll = machine.PollHealthOnceAsync();
+        await machine.DisconnectAsync();
+        await poll;
+
+        Assert.False(machine.IsConnected);
+        Assert.False(machine.IsActive);
     }
 }

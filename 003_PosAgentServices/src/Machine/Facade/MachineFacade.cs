@@ -257,7 +257,11 @@ namespace PosAgent.Services.Machine.Facade
             }
             try
             {
+                var timer = _healthTimer;
                 MachineHealthResponse? detailed = await _httpClient.GetHealthDetailedAsync();
+                // A poll that DisconnectAsync stopped, or a reconnect replaced, while it waited
+                // leaves the state it cleared alone.
+                if (timer != _healthTimer) return;
                 if (detailed == null)
                 {
                     Logger.WriteLog("[Machine] 주기 health: 응답 실패");

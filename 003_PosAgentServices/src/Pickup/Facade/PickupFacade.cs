@@ -49,6 +49,7 @@ public class PickupFacade : IPickupFacade
 
     /// <summary>마지막 active 값(상태 전이 + 사유 로깅 용).</summary>
     private bool _lastActive;
+    private readonly object _activeSync = new();
 
     /// <summary>active = isConnected && health.ok && vision && beam.</summary>
     public bool IsActive =>
@@ -460,30 +461,35 @@ public class PickupFacade : IPickupFacade
     /// </summary>
     private void RecomputeActiveAndEmit(string reason)
     {
-        var active = IsActive;
-        // Events are raised only on transitions, so repeated recomputes with the same inputs stay
-        // silent.
-        if (active == _lastActive)
+        // The health poll's timer thread and the WebSocket's events both come here: one at a time,
+        // so each transition is raised once and in order.
+        lock (_activeSync)
         {
-            return;
-        }
+            var active = IsActive;
+            // Events are raised only on transitions, so repeated recomputes with the same inputs stay
+            // silent.
+            if (active == _lastActive)
+            {
+                return;
+            }
 
-        _lastActive = active;
-        // prev is written as !active because this point is reached only when the value has
-        // changed.
-        Logger.WriteLog(
-            $"[Pickup] active 상태 전이 prev={!active} next={active} reason={reason}",
-            nameof(RecomputeActiveAndEmit));
-
-        try
-        {
-            OnActiveStateChanged?.Invoke(active);
-        }
-        catch (Exception ex)
-        {
+            _lastActive = active;
+            // prev is written as !active because this point is reached only when the value has
+            // changed.
             Logger.WriteLog(
-                $"[Pickup] OnActiveStateChanged 핸들러 예외: {ex.Message}",
+                $"[Pickup] active 상태 전이 prev={!active} next={active} reason={reason}",
                 nameof(RecomputeActiveAndEmit));
+
+            try
+            {
+                OnActiveStateChanged?.Invoke(active);
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLog(
+                    $"[Pickup] OnActiveStateChanged 핸들러 예외: {ex.Message}",
+                    nameof(RecomputeActiveAndEmit));
+            }
         }
     }
 
@@ -507,7 +513,11 @@ public class PickupFacade : IPickupFacade
 
         try
         {
+            var timer = _healthTimer;
             PickupHealthResponse? health = await _httpClient.GetHealthDetailedAsync();
+            // A poll that DisconnectAsync stopped, or a reconnect replaced, while it waited leaves
+            // the caches it cleared alone.
+            if (timer != _healthTimer) return;
             if (health == null)
             {
                 // 조회 실패: health.ok=false 로 캐시 갱신 → active=false (OnActiveStateChanged 만 emit, OnEdgeStatus 는 발행하지 않음).
