@@ -120,7 +120,7 @@ namespace PosAgent.Services.Pickup
             {
                 // A non-success status returns false but is still logged. Only transport failures
                 // reach the catch.
-                var response = await _httpClient.GetAsync(_baseUrl + "/pickup/health");
+                using var response = await _httpClient.GetAsync(_baseUrl + "/pickup/health");
                 var ok = response.IsSuccessStatusCode;
                 Logger.WriteLog($"[PickupHttp] GET /pickup/health → {(int)response.StatusCode} ({(ok ? "OK" : "FAIL")})", nameof(GetHealthAsync));
                 return ok;
@@ -319,7 +319,9 @@ namespace PosAgent.Services.Pickup
                     }
                 }
             }
-            catch (OperationCanceledException)
+            // Only the caller's token makes a cancellation; the client's five-minute timeout is a
+            // failure and goes to the catch below.
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
                 Logger.WriteLog($"[PickupHttp] UploadFirmwareAsync 취소됨 {ctx}", nameof(UploadFirmwareAsync));
                 // Every failure path returns a response object with Ok=false instead of throwing.

@@ -32,6 +32,8 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
     /// restarts at one second.
     /// </summary>
     private int _retryCount = 0;
+    /// <summary>1 while a retry waits for its delay, so a second report of the same drop adds none.</summary>
+    private int _retryPending;
     private const int BaseReconnectDelayMs = 1000;
     private const int MaxReconnectDelayMs = 30000;
     /// <summary>
@@ -116,7 +118,8 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
         try
         {
             // A ClientWebSocket cannot be reconnected after a failure or close, so each attempt
-            // starts with a new instance.
+            // starts with a new instance, and the previous one is disposed.
+            _client?.Dispose();
             _client = new ClientWebSocket();
             _client.Options.SetRequestHeader("User-Agent", _userAgent);
 
@@ -183,9 +186,16 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
                     // The text is decoded only after the whole message has been assembled, so a
                     // multi-byte UTF-8 character split across frames is decoded correctly.
                     var message = Encoding.UTF8.GetString(ms.ToArray());
-                    // This runs on the receive task; if a handler throws, the generic catch treats
-                    // it as a connection failure and reconnects.
-                    MessageReceived?.Invoke(message);
+                    // This runs on the receive task; a handler that throws is logged, and the loop
+                    // goes on receiving.
+                    try
+                    {
+                        MessageReceived?.Invoke(message);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.WriteLog($"[PickupWS] 메시지 처리 중 예외: {ex.Message}", nameof(ReceiveLoopAsync));
+                    }
                 }
             }
             catch (WebSocketException wsEx) when (wsEx.WebSocketErrorCode == WebSocketError.ConnectionClosedPrematurely)
@@ -254,7 +264,7 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
         {
             Logger.WriteLog($"[PickupWS] Ping 전송 실패: {ex.Message}", nameof(SendPingAsync));
             // The receive loop and the ping can both fail on the same drop, and each calls
-            // HandleDisconnection, so more than one retry may be scheduled.
+            // HandleDisconnection; RetryConnectionAsync runs only one of their retries.
             HandleDisconnection();
         }
     }
@@ -279,9 +289,9 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
     /// </summary>
     private async Task RetryConnectionAsync()
     {
-        // An earlier overlapping retry may already have connected; in that case this one does
-        // nothing.
-        if (_client?.State == WebSocketState.Open)
+        // An earlier overlapping retry may already have connected, or still be waiting; in either
+        // case this one does nothing.
+        if (_client?.State == WebSocketState.Open || Interlocked.Exchange(ref _retryPending, 1) == 1)
         {
             return;
         }
@@ -295,9 +305,12 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
 
         Logger.WriteLog($"[PickupWS] {delay.TotalSeconds}초 후 재연결을 시도합니다... (시도 {_retryCount})", nameof(RetryConnectionAsync));
         await Task.Delay(delay);
+        // Cleared before the attempt, whose own failure schedules the next retry.
+        Interlocked.Exchange(ref _retryPending, 0);
 
-        // Checked again after the wait because CloseAsync may have been called during the delay.
-        if (!_isDisposing)
+        // Checked again after the wait because CloseAsync may have been called, or another
+        // attempt may have connected, during the delay.
+        if (!_isDisposing && _client?.State != WebSocketState.Open)
         {
             await AttemptConnectionAsync();
         }

@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 namespace PosAgent.Services.Socket
 {
     /// <summary>
-    /// Line-oriented TCP client: outgoing JSON ends with a newline, and incoming bytes are raised
-    /// as text per read.
+    /// Line-oriented TCP client: outgoing JSON ends with a newline, and incoming text is raised
+    /// one line at a time.
     /// </summary>
     public class SocketClientService : IDisposable
     {
@@ -35,6 +35,8 @@ namespace PosAgent.Services.Socket
         {
             try
             {
+                // A connection still open is closed first, so its client and stream are released.
+                Close();
                 _client = new TcpClient();
                 // Port is kept as a string and converted only at connect time, so a bad value
                 // surfaces as a connect failure.
@@ -55,6 +57,7 @@ namespace PosAgent.Services.Socket
             catch (Exception ex)
             {
                 Logger.WriteLog($"[Socket] 서버 연결 실패: {ex.Message}");
+                Close();
                 return false;
             }
         }
@@ -66,9 +69,12 @@ namespace PosAgent.Services.Socket
         /// <returns></returns>
         private async Task ReceiveLoopAsync(CancellationToken token)
         {
-            // One read fills at most 4096 bytes, so a longer message reaches subscribers split
-            // over several events.
+            // One read fills at most 4096 bytes; the decoder keeps a character split across reads,
+            // and the text is held until its newline arrives.
             var buffer = new byte[4096];
+            var decoder = Encoding.UTF8.GetDecoder();
+            var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
+            var pending = new StringBuilder();
             while (!token.IsCancellationRequested)
             {
                 int len;
@@ -87,14 +93,20 @@ namespace PosAgent.Services.Socket
                     break;
                 }
 
-                // Each read is decoded alone, so a multibyte UTF-8 character split across two
-                // reads decodes wrongly, and one read may hold several newline-separated messages.
-                string text = Encoding.UTF8.GetString(buffer, 0, len);
-                MessageReceived?.Invoke(text.Trim());
+                // One read may hold several newline-separated messages, or part of one.
+                pending.Append(chars, 0, decoder.GetChars(buffer, 0, len, chars, 0));
+                string text = pending.ToString();
+                int newline;
+                while ((newline = text.IndexOf('\n')) >= 0)
+                {
+                    MessageReceived?.Invoke(text.Substring(0, newline).Trim());
+                    text = text.Substring(newline + 1);
+                }
+                pending.Clear().Append(text);
             }
-            // Reached on any exit from the loop, including cancellation, so this client closes
-            // itself when the server drops.
-            Close();
+            // Reached on any exit from the loop, so this client closes itself when the server
+            // drops; not after Close, whose caller may already have made a new connection.
+            if (!token.IsCancellationRequested) Close();
         }
 
         /// <summary>

@@ -195,7 +195,9 @@ namespace PosAgent.Services.Socket
 
                     do
                     {
-                        result = await client.ReceiveAsync(buffer, token);
+                        // No token: cancelling a pending receive aborts the socket before CloseAsync
+                        // can send its close frame. Closing or aborting the socket ends this read.
+                        result = await client.ReceiveAsync(buffer, CancellationToken.None);
 
                         if (result.MessageType == WebSocketMessageType.Close)
                         {
@@ -212,7 +214,15 @@ namespace PosAgent.Services.Socket
 
                     // 누적된 바이트 배열을 문자열로 변환 후 이벤트 발행
                     var message = Encoding.UTF8.GetString(ms.ToArray());
-                    MessageReceived?.Invoke(message);
+                    // A subscriber that throws is logged; the connection stays as it is.
+                    try
+                    {
+                        MessageReceived?.Invoke(message);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.WriteLog($"[WebSocket] {nameof(MessageReceived)} 이벤트 처리 중 오류 발생: " + ex.Message);
+                    }
                 }
                 catch (WebSocketException ex) when (ex.WebSocketErrorCode == WebSocketError.ConnectionClosedPrematurely)
                 {
