@@ -78,6 +78,7 @@ public class PrintTests
     {
         var (print, setting) = Wire();
         await setting.SavePrinterSettingsAsync(new List<PrinterSetting> { new PrinterSetting { PortNum = 43, PortSpeed = 7 } });
+        Assert.Equal(43, (await setting.LoadPrinterSettingAsync()).PortNum);
 
         string sent = Printed(43, () => print.PrintSummaryReceipt("Test Shop", Order));
 

@@ -43,6 +43,8 @@ namespace PosAgent.Services.Setting.Facade
             // The single and list printer methods share one key, so each overwrites what the other
             // stored.
             RegistryUtil.TryGetValue("setting_printer_json", out string? json);
+            // A stored list gives its first printer.
+            if (json?.TrimStart().StartsWith("[") == true) return Task.FromResult(JsonConvert.DeserializeObject<List<PrinterSetting>>(json)?.FirstOrDefault());
             // Nothing stored gives null; bad JSON here throws rather than returning null.
             return Task.FromResult(string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<PrinterSetting>(json));
         }
