@@ -149,7 +149,7 @@ public partial class PopupDatePicker : UserControl
                     button.Height = 44;
                     button.Background = (Brush)FindResource("GR800Brush");
                     button.Foreground = (Brush)FindResource("WhiteBrush");
-                    button.FontFamily = new FontFamily("PretendardSemiBold");
+                    button.FontFamily = (FontFamily)FindResource("PretendardSemiBold");
                     button.FontSize = 16;
 
                     // ✅ 날짜 텍스트 갱신 (형식 "yy.MM.dd")

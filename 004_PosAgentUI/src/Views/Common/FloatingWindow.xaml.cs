@@ -107,6 +107,9 @@ public partial class FloatingWindow : Window
                 _isDragging = true;
                 ReleaseMouseCapture();  // 캡처 해제
                 DragMove();             // 드래그 시작
+                // DragMove returns once the button is released, and its move loop takes that
+                // release: the drag ends here.
+                Window_MouseLeftButtonUp(this, null);
             }
         }
     }
