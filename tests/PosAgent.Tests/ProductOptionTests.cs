@@ -41,9 +41,29 @@ public class ProductOptionTests
         await Until(() => vm.DisplayedProducts.Count == 4);
         AppState.Instance.ShopInfo = new GetShopResponse { ShopCode = "S9999" };
 
-        vm.DisplayedProducts[0].IsSoldOut = true;
+        var product = vm.DisplayedProducts[0];
+        product.IsSoldOut = true;
 
-        await Until(() => toast != null);
+        await Until(() => toast != null && !product.IsSoldOut); // the row shows the server's status again
+        Assert.Equal(("WarningIcon", "Access denied."), (toast!.MessageType, toast.Message));
+    }
+
+    [Fact]
+    public async Task RefusedOptionStatusChangeShowsAWarningAndTheServersStatus()
+    {
+        await using var server = await StandInServer.StartAsync();
+        using var provider = Build();
+        await LogInAsync(provider);
+        var vm = provider.GetRequiredService<OptionViewModel>();
+        ViewToastMessageInfo? toast = null;
+        vm.SetToastMessage += info => toast = info;
+        await Until(() => vm.DisplayedOptions.Count == 2);
+        AppState.Instance.ShopInfo = new GetShopResponse { ShopCode = "S9999" };
+        var option = vm.DisplayedOptions.Single(o => o.OptionPosId == "OP2");
+
+        option.IsSoldOut = true;
+
+        await Until(() => toast != null && option.IsOnSale);
         Assert.Equal(("WarningIcon", "Access denied."), (toast!.MessageType, toast.Message));
     }
 

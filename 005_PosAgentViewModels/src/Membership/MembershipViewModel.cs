@@ -400,9 +400,9 @@ public class MembershipViewModel : BaseViewModel
             PointHistoryList = sortedList.Where(h => h.Type == "포인트").ToList();
             CouponHistoryList = sortedList.Where(h => h.Type == "쿠폰").ToList();
 
-            // The number is recorded before the field is cleared. Later refreshes with an empty
-            // field then go through the barcode fallback above.
-            SetRegistry(UserProfile.Nickname, searchNo);
+            // The typed number is recorded before the field is cleared. Later refreshes with an
+            // empty field then go through the barcode fallback above and record nothing.
+            if (searchNo == PhoneNo) SetRegistry(UserProfile.Nickname, searchNo);
             PhoneNo = string.Empty;
         }
     }

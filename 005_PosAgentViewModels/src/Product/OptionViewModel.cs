@@ -18,7 +18,10 @@ namespace PosAgent.ViewModels.Product
         private readonly Func<Task> _onStatusUpdated;
         private readonly Action<string> _onStatusFailed;
         private bool _isInitialized = false;
-        private bool _isUpdating = false;
+        private readonly SemaphoreSlim _updateLock = new(1, 1);
+        // The status the server has for this row: the one it was built with, then the last one sent
+        // with success.
+        private ViewProductStatusInfo _savedStatus;
 
         public string OptionId => _model.OptionId;
         public string OptionPosId => _model.OptionPosId;
@@ -51,6 +54,7 @@ namespace PosAgent.ViewModels.Product
                 "PENDING" => ViewProductStatusInfo.Hidden, // PENDING은 Hidden으로 표시
                 _ => ViewProductStatusInfo.OnSale
             };
+            _savedStatus = OptionStatus;
 
             // Set only after the status switch above, so the initial OptionStatus assignment does
             // not send an update to the server.
@@ -83,14 +87,17 @@ namespace PosAgent.ViewModels.Product
 
         private async Task UpdateOptionStatusOnServer()
         {
-            // Drops a change made while a previous request is still in flight; the new status
-            // stays in the UI but is never sent.
-            if (_isUpdating)
-                return;
+            // A change made while a previous request is still in flight waits for it, then sends
+            // the status shown by then.
+            await _updateLock.WaitAsync();
 
             try
             {
-                _isUpdating = true;
+                // Nothing to send when the row shows what the server has, as after a refused change
+                // was put back.
+                var sentStatus = OptionStatus;
+                if (sentStatus == _savedStatus)
+                    return;
 
                 var shopCode = AppState.Instance.ShopInfo.ShopCode;
                 // One option can appear under several groups with different OptionIds but the same
@@ -118,18 +125,22 @@ namespace PosAgent.ViewModels.Product
                 if (response.IsSuccess)
                 {
                     // The model and list are changed only on success; on failure OptionStatus
-                    // keeps the new value, so the UI can differ from the server until the next
-                    // reload.
+                    // goes back to the status the server kept.
                     _model.Status = newApiStatus;
+                    _savedStatus = sentStatus;
                     // Reloads every group and rebuilds DisplayedOptions, so this row is discarded
                     // and replaced.
                     await _onStatusUpdated();
                 }
-                else _onStatusFailed(response.Message);
+                else
+                {
+                    _onStatusFailed(response.Message);
+                    OptionStatus = _savedStatus;
+                }
             }
             finally
             {
-                _isUpdating = false;
+                _updateLock.Release();
             }
         }
 
@@ -336,6 +347,7 @@ namespace PosAgent.ViewModels.Product
             else
             {
                 _allOptionGroups = new List<ShopOptionGroupDto>();
+                ShowToastMessage("WarningIcon", groupsResult.Message);
             }
 
             // The pool must be built before counts and filters, which both read it.
@@ -451,10 +463,10 @@ namespace PosAgent.ViewModels.Product
                     (!string.IsNullOrEmpty(o.Name) && o.Name.Contains(SearchText, StringComparison.OrdinalIgnoreCase)) ||
                     (!string.IsNullOrEmpty(o.OptionPosId) && o.OptionPosId.Contains(SearchText, StringComparison.OrdinalIgnoreCase)));
 
-                // Keeps the first match per OptionPosId after searching; options with a null POS
-                // id collapse into one group here.
+                // Keeps the first match per OptionPosId after searching; options without a POS id
+                // each stay on their own.
                 options = options
-                    .GroupBy(o => o.OptionPosId)
+                    .GroupBy(o => string.IsNullOrEmpty(o.OptionPosId) ? (object)o : o.OptionPosId)
                     .Select(g => g.First());
             }
 

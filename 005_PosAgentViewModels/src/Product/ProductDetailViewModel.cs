@@ -15,7 +15,10 @@ namespace PosAgent.ViewModels.Product
         private readonly Func<Task> _onStatusUpdated;
         private readonly Action<string> _onStatusFailed;
         private bool _isInitialized = false;
-        private bool _isUpdating = false;
+        private readonly SemaphoreSlim _updateLock = new(1, 1);
+        // The status the server has for this row: the one it was built with, then the last one sent
+        // with success.
+        private ViewProductStatusInfo _savedStatus;
         
         // UI 바인딩을 위한 속성들 (기존 UI 호환)
         public string ShopItemId => _model.ShopItemId;
@@ -40,6 +43,7 @@ namespace PosAgent.ViewModels.Product
                 "PENDING" => ViewProductStatusInfo.Hidden, // PENDING은 Hidden에 속함
                 _ => ViewProductStatusInfo.OnSale
             };
+            _savedStatus = ProductStatus;
             
             // Set after the initial ProductStatus assignment so building the row does not trigger
             // a server update.
@@ -73,13 +77,17 @@ namespace PosAgent.ViewModels.Product
 
         private async Task UpdateProductStatusOnServer()
         {
-            // A change made while a request is pending is shown but never sent.
-            if (_isUpdating)
-                return;
+            // A change made while a request is pending waits for it, then sends the status shown by
+            // then.
+            await _updateLock.WaitAsync();
 
             try
             {
-                _isUpdating = true;
+                // Nothing to send when the row shows what the server has, as after a refused change
+                // was put back.
+                var sentStatus = ProductStatus;
+                if (sentStatus == _savedStatus)
+                    return;
                 
                 var shopCode = AppState.Instance.ShopInfo.ShopCode;
                 
@@ -98,20 +106,25 @@ namespace PosAgent.ViewModels.Product
                     new List<string> { _model.ShopItemId }, 
                     newApiStatus);
 
-                // On failure ProductStatus keeps the new value while the model keeps the old one.
+                // On failure the row goes back to the status the server kept.
                 if (response.IsSuccess)
                 {
                     // 서버 응답 성공 시 모델 업데이트
                     _model.Status = newApiStatus;
+                    _savedStatus = sentStatus;
                     
                     // 전체 상품 목록 새로고침하여 카운트 정확성 보장
                     await _onStatusUpdated();
                 }
-                else _onStatusFailed(response.Message);
+                else
+                {
+                    _onStatusFailed(response.Message);
+                    ProductStatus = _savedStatus;
+                }
             }
             finally
             {
-                _isUpdating = false;
+                _updateLock.Release();
             }
         }
 
