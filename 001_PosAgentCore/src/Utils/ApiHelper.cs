@@ -195,8 +195,6 @@ namespace PosAgent.Core.Utils
                         apiUrl = $"{url}?{queryString}";
                     }
 
-                    // Any other type/formType pair, such as DELETE or PUT with form, skips sending
-                    // and reads the empty placeholder response, whose status is 200.
                     httpResponseMessage = await httpClient.GetAsync(apiUrl);
                 }
                 else if (type == "POST" && formType == "json")
@@ -225,6 +223,12 @@ namespace PosAgent.Core.Utils
                         // Thrown here and caught below, so the caller sees the message with 500.
                         throw new Exception("Invalid JSON data for form-urlencoded request");
                     }
+                }
+                else
+                {
+                    // Any other type/formType pair, such as DELETE or PUT with form, is not sent:
+                    // the caller sees 500 as above.
+                    throw new NotSupportedException($"Unsupported request: {type} {formType}");
                 }
 
                 // 응답 내용 읽기

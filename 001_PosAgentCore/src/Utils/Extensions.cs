@@ -64,8 +64,8 @@ namespace PosAgent.Core.Utils
             }
             else if (phoneNo.Length == 10)
             {
-                // 10 digits keep the first 2 and last 4, e.g. "0212345678" becomes "02-****-5678".
-                return $"{phoneNo.Substring(0, 2)}****{phoneNo.Substring(6, 4)}".Insert(2, "-").Insert(7, "-");
+                // 10 digits keep the first 3 and last 4, e.g. "0111234567" becomes "011-***-4567".
+                return $"{phoneNo.Substring(0, 3)}***{phoneNo.Substring(6, 4)}".Insert(3, "-").Insert(7, "-");
             }
 
             return phoneNo;
