@@ -30,6 +30,8 @@ namespace PosAgent.Services.Pickup
         {
             // 1. 새 스캔 시작 시 이전 스캔 자동 취소 + 새 토큰 조립
             CancellationTokenSource linkedCts;
+            // The workers read this copy: a newer scan disposes linkedCts, whose Token then throws.
+            CancellationToken token;
             // The lock makes "cancel the previous scan, then publish the new source" one step, so
             // two overlapping ScanAsync calls cannot both keep running. The previous scan's
             // finally sees that _currentCts no longer matches its own source and leaves the field
@@ -43,6 +45,7 @@ namespace PosAgent.Services.Pickup
                 // The token is linked to the caller's ct, so either the caller or a newer scan can
                 // stop this sweep.
                 linkedCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+                token = linkedCts.Token;
                 _currentCts = linkedCts;
             }
 
@@ -78,12 +81,12 @@ namespace PosAgent.Services.Pickup
                         // On cancellation WaitAsync throws before acquiring a slot, so the
                         // finally's Release is never reached for a slot that was not taken. The
                         // exception surfaces from the WhenAll below.
-                        await semaphore.WaitAsync(linkedCts.Token).ConfigureAwait(false);
+                        await semaphore.WaitAsync(token).ConfigureAwait(false);
                         try
                         {
-                            if (linkedCts.Token.IsCancellationRequested) return;
+                            if (token.IsCancellationRequested) return;
 
-                            bool tcpOk = await TryTcpConnectAsync(ip, port, linkedCts.Token).ConfigureAwait(false);
+                            bool tcpOk = await TryTcpConnectAsync(ip, port, token).ConfigureAwait(false);
                             if (!tcpOk) return;
 
                             Interlocked.Increment(ref portOpenCount);
@@ -100,7 +103,7 @@ namespace PosAgent.Services.Pickup
                                     if (ok) Interlocked.Increment(ref healthOkCount);
                                     onHealthVerified(ip);
                                 },
-                                linkedCts.Token,
+                                token,
                                 healthPath);
                             // Worker lambdas run in parallel, so the list needs its own lock.
                             lock (healthTasksLock) { healthTasks.Add(healthTask); }
