@@ -84,8 +84,7 @@ namespace PosAgent.Services.Point.API
                 page = page.ToString(),
                 size = size.ToString()
             });
-            var result = await ApiHelper.RequestAsync<GetPointHistoryResponse>(url, jsonString, "GET", "", headers);
-            return result;
+            return await ApiHelper.RequestAsync<GetPointHistoryResponse>(url, jsonString, "GET", "", headers);
         }
 
         public async Task<ApiResponse<GetPointBalanceResponse>> GetPointBalanceAsync(string shopCode, string userSearchNo)
@@ -102,8 +101,7 @@ namespace PosAgent.Services.Point.API
                 shop_code = shopCode,
                 user_search_no = userSearchNo,
             });
-            var result = await ApiHelper.RequestAsync<GetPointBalanceResponse>(url, jsonString, "GET", "", headers);
-            return result;
+            return await ApiHelper.RequestAsync<GetPointBalanceResponse>(url, jsonString, "GET", "", headers);
         }
     }
 }

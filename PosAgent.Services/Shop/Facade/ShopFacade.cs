@@ -19,9 +19,9 @@ namespace PosAgent.Services.Shop.Facade
             _shopService = shopService;
         }
 
-        public async Task<ApiResponse<GetShopResponse>> GetShopAsync(string shopId)
+        public async Task<ApiResponse<GetShopResponse>> GetShopAsync(string shopCode)
         {
-            return await _shopService.GetShopAsync(shopId);
+            return await _shopService.GetShopAsync(shopCode);
         }
 
         /// <summary>
