@@ -114,7 +114,7 @@ namespace PosAgent.Models.Item
         [JsonProperty("optionNameJa")]
         public string? OptionNameJa { get; set; }
 
-        /// <summary>UI에서 우선 사용할 이름(옵션名)</summary>
+        /// <summary>UI에서 우선 사용할 이름(옵션명)</summary>
         [JsonIgnore]
         public string DisplayOptionName =>
             !string.IsNullOrWhiteSpace(OptionName)

@@ -127,11 +127,10 @@ namespace PosAgent.Models.Order
         public string DeliveryAgencyNameKr { get; set; } = string.Empty; // 배달대행사 이름
 
         /// <summary>
-        /// The JSON key is "deliveryAgencyId" even though the property name differs. Renaming the
-        /// attribute breaks deserialization.
+        /// The JSON key is "deliveryAgencyId". Renaming the attribute breaks deserialization.
         /// </summary>
         [JsonProperty("deliveryAgencyId")]
-        public string DeliveryAgencyNameId { get; set; } = string.Empty; // 배달대행사 이름
+        public string DeliveryAgencyId { get; set; } = string.Empty; // 배달대행사 ID
 
         [JsonProperty("deliveryAddress")]
         public string DeliveryAddress { get; set; } = string.Empty; // 배달주소
@@ -311,9 +310,9 @@ namespace PosAgent.Models.Order
                 // 2020 is the only stamp used. With no usable 2020 entry the result is empty.
                 if (statusDatetimeData.TryGetValue("2020", out var unixTimestamp) && long.TryParse(unixTimestamp, out var t))
                 {
-                    var readyTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
+                    var localTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
 
-                    return readyTime.ToString("HH:mm");
+                    return localTime.ToString("HH:mm");
                 }
                 return string.Empty;
             }
@@ -345,8 +344,8 @@ namespace PosAgent.Models.Order
                 {
                     if (statusDatetimeData.TryGetValue(code, out var unixTimestamp) && long.TryParse(unixTimestamp, out var t))
                     {
-                        var readyTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
-                        return readyTime.ToString("HH:mm");
+                        var localTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
+                        return localTime.ToString("HH:mm");
                     }
                 }
                 return string.Empty;
@@ -438,11 +437,11 @@ namespace PosAgent.Models.Order
         {
             get
             {
-                var orderProdPrice = IsDeliveryOrder() ? DeliveryPrice : OrderPrice;
+                var orderPrice = IsDeliveryOrder() ? DeliveryPrice : OrderPrice;
 
                 // If the price does not parse, the raw text is shown with "원" added. An empty
                 // price shows just "원".
-                return int.TryParse(orderProdPrice, out var ordPrice) ? $"{ordPrice:N0}원" : $"{orderProdPrice}원";
+                return int.TryParse(orderPrice, out var price) ? $"{price:N0}원" : $"{orderPrice}원";
             }
         }
 
@@ -564,8 +563,8 @@ namespace PosAgent.Models.Order
             {
                 // This always reads the delivery dictionary, whatever the order type.
                 if(DeliveryStatusCodeDate.TryGetValue("2007", out var unixTimestamp) && long.TryParse(unixTimestamp, out var t)){
-                    var readyTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
-                    return readyTime.ToString("HH:mm");
+                    var localTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
+                    return localTime.ToString("HH:mm");
                 }
                 return string.Empty;
             }
@@ -581,32 +580,31 @@ namespace PosAgent.Models.Order
                     return string.Empty;
 
                 // Sorts the agency entries that parse (anything after a '.' is dropped) by
-                // timestamp and takes the last, which is the latest one. The name says min, but
-                // the value is the latest. With no entry that parses, it is null, so the check
-                // below does not block.
-                var minTimestampDict = DeliveryAgencyStatusCodeDate
+                // timestamp and takes the last, which is the latest one. With no entry that
+                // parses, it is null, so the check below does not block.
+                var latestEntry = DeliveryAgencyStatusCodeDate
                     .Where(kv => long.TryParse(kv.Value.Split('.')[0], out _))
                     .Select(kv => new { kv.Key, Timestamp = long.Parse(kv.Value.Split('.')[0]) })
                     .OrderBy(x => x.Timestamp)
                     .LastOrDefault();
 
                 // 가장 최근 상태가 "unassigned"이면 배차 중이므로 표시하지 않음
-                if (minTimestampDict?.Key == "unassigned")
+                if (latestEntry?.Key == "unassigned")
                     return string.Empty;
 
                 // This takes the latest "allocated" time. A dictionary holds one value per key, so
                 // there is at most one match. When the latest parsed status is "picked-up" or
                 // anything other than "unassigned", the allocation time still shows.
-                var maxTimestampDict = DeliveryAgencyStatusCodeDate
+                var allocatedEntry = DeliveryAgencyStatusCodeDate
                     .Where(kv => kv.Key == "allocated" && long.TryParse(kv.Value.Split('.')[0], out _))
                     .Select(kv => new { kv.Key, Timestamp = long.Parse(kv.Value.Split('.')[0]) })
                     .OrderByDescending(x => x.Timestamp)
                     .FirstOrDefault();
 
-                if (maxTimestampDict != null)
+                if (allocatedEntry != null)
                 {
-                    var readyTime = DateTimeOffset.FromUnixTimeSeconds(maxTimestampDict.Timestamp).ToLocalTime();
-                    return readyTime.ToString("HH:mm");
+                    var localTime = DateTimeOffset.FromUnixTimeSeconds(allocatedEntry.Timestamp).ToLocalTime();
+                    return localTime.ToString("HH:mm");
                 }
 
                 return string.Empty;
@@ -627,25 +625,25 @@ namespace PosAgent.Models.Order
                 // This is the same latest-entry lookup as in ViewDeliveryAllocatedTime. Keep the
                 // two in step so the allocation time and the expected pickup time hide and show
                 // together.
-                var minTimestampDict = DeliveryAgencyStatusCodeDate
+                var latestEntry = DeliveryAgencyStatusCodeDate
                     .Where(kv => long.TryParse(kv.Value.Split('.')[0], out _))
                     .Select(kv => new { kv.Key, Timestamp = long.Parse(kv.Value.Split('.')[0]) })
                     .OrderBy(x => x.Timestamp)
                     .LastOrDefault();
 
                 // 가장 최근 상태가 "unassigned"이면 배차 중이므로 표시하지 않음
-                if (minTimestampDict?.Key == "unassigned")
+                if (latestEntry?.Key == "unassigned")
                     return string.Empty;
 
-                var maxTimestampDict = DeliveryAgencyStatusCodeDate
+                var allocatedEntry = DeliveryAgencyStatusCodeDate
                     .Where(kv => kv.Key == "allocated" && long.TryParse(kv.Value.Split('.')[0], out _))
                     .Select(kv => new { kv.Key, Timestamp = long.Parse(kv.Value.Split('.')[0]) })
                     .OrderByDescending(x => x.Timestamp)
                     .FirstOrDefault();
 
-                if (maxTimestampDict != null)
+                if (allocatedEntry != null)
                 {
-                    var readyTime = DateTimeOffset.FromUnixTimeSeconds(maxTimestampDict.Timestamp).ToLocalTime();
+                    var readyTime = DateTimeOffset.FromUnixTimeSeconds(allocatedEntry.Timestamp).ToLocalTime();
 
                     var isReady = int.TryParse(ReadyTime, out var minutesReady);
                     // An unparsable or missing ReadyTime adds zero minutes. For example, allocated
@@ -666,16 +664,16 @@ namespace PosAgent.Models.Order
             {
                 // A missing or non-numeric ReadyTime counts as 0 minutes.
                 var isReady = int.TryParse(ReadyTime, out var minutesReady);
-                var ready_time = isReady ? minutesReady : 0;
+                var readyMinutes = isReady ? minutesReady : 0;
 
                 if (IsDeliveryOrder())
                 {
                     if (DeliveryStatusCodeDate.TryGetValue("2009", out var unixTimestamp) && long.TryParse(unixTimestamp, out var t))
                     {
-                        var readyTime_ = DateTimeOffset.FromUnixTimeSeconds(t);
-                        var localTime = readyTime_.ToLocalTime();
+                        var stampTime = DateTimeOffset.FromUnixTimeSeconds(t);
+                        var localTime = stampTime.ToLocalTime();
 
-                        var readyTime = localTime.AddMinutes(ready_time);
+                        var readyTime = localTime.AddMinutes(readyMinutes);
 
                         // diff is now minus (2009 time plus ReadyTime). A negative diff means the
                         // expected time is still ahead. The (int) cast truncates toward zero, so
@@ -695,10 +693,10 @@ namespace PosAgent.Models.Order
                 {
                     if (OrderStatusCodeDate.TryGetValue("2009", out var unixTimestamp) && long.TryParse(unixTimestamp, out var t))
                     {
-                        var readyTime_ = DateTimeOffset.FromUnixTimeSeconds(t);
-                        var localTime = readyTime_.ToLocalTime();
+                        var stampTime = DateTimeOffset.FromUnixTimeSeconds(t);
+                        var localTime = stampTime.ToLocalTime();
 
-                        var readyTime = localTime.AddMinutes(ready_time);
+                        var readyTime = localTime.AddMinutes(readyMinutes);
 
                         var diff = DateTime.Now - readyTime;
                         if (diff.TotalSeconds < 0)
@@ -732,8 +730,8 @@ namespace PosAgent.Models.Order
                     }
                     long.TryParse(unixTimestamp, out var t);
 
-                    var readyTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
-                    return readyTime.ToString("HH:mm");
+                    var localTime = DateTimeOffset.FromUnixTimeSeconds(t).ToLocalTime();
+                    return localTime.ToString("HH:mm");
                 }
                 return string.Empty;
             }

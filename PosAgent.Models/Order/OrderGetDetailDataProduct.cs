@@ -202,5 +202,5 @@ public class OrderGetDetailDataCoupon
     /// CouponDiscount is an int, so the parse always succeeds; 3000 is shown as "-3,000원" with the
     /// minus sign added here.
     /// </summary>
-    public string ViewCouponDiscountAmoount => $"-{(int.TryParse(CouponDiscount.ToString(), out var priceResult) ? priceResult.ToString("N0") : CouponDiscount)}원";
+    public string ViewCouponDiscountAmount => $"-{(int.TryParse(CouponDiscount.ToString(), out var priceResult) ? priceResult.ToString("N0") : CouponDiscount)}원";
 }

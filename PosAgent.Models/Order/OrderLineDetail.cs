@@ -62,7 +62,7 @@ namespace PosAgent.Models.Order
                     : $"{opt.OptionName} (+{opt.OptionPrice:N0})"
                 );
 
-                return $"- " + string.Join(", ", optionItems);
+                return "- " + string.Join(", ", optionItems);
             }
         }
     }

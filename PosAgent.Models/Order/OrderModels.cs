@@ -274,7 +274,7 @@ namespace PosAgent.Models.Order
             Status switch
             {
                 "PREPARING" => GetTimestampForStatus("PREPARING")?.AddMinutes(ReadyTime ?? 0).ToString("HH:mm"),
-                "READY" => GetTimestampForStatus("READY")?.ToString("HH:mm") ?? null,
+                "READY" => GetTimestampForStatus("READY")?.ToString("HH:mm"),
                 _ => string.Empty,
             } ?? string.Empty;
 
@@ -399,7 +399,7 @@ namespace PosAgent.Models.Order
         /// </summary>
         public DateTime? GetTimestampForStatus(string status)
         {
-            var log = OrderLogs?.FirstOrDefault(log => log.ToStatus == status);
+            var log = OrderLogs?.FirstOrDefault(entry => entry.ToStatus == status);
             return log?.CreatedAt;
         }
     }

@@ -9,7 +9,7 @@ namespace PosAgent.Models.View;
 /// </summary>
 public class ViewCategoryInfo
 {
-    public int ViewCategoryCount { get; set; } = default!;
+    public int ViewCategoryCount { get; set; }
     public string ViewCategoryName { get; set; } = string.Empty;
 }
 

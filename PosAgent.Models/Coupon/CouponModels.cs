@@ -81,7 +81,7 @@ namespace PosAgent.Models.Coupon
         /// Adds no members; validation sends exactly the same body as a use request, so any field
         /// added to the base class goes to both endpoints.
         /// </summary>
-        public PostValidateCouponRequest() : base() { }
+        public PostValidateCouponRequest() { }
     }
 
     /// <summary>
@@ -212,7 +212,7 @@ namespace PosAgent.Models.Coupon
         /// <summary>
         /// Shares every field with the use response; the validation result is read the same way.
         /// </summary>
-        public PostValidateCouponResponse() : base() { }
+        public PostValidateCouponResponse() { }
     }
 
     /// <summary>
