@@ -315,11 +315,11 @@ namespace PosAgent.Services.Pickup
                         bool isPickupAgent;
                         try
                         {
-                            var obj = JObject.Parse(body);
+                            var health = JObject.Parse(body);
                             // A pass requires a JSON object whose "ok" field is true. A missing
                             // "ok" or ok=false quietly fails. A non-object body makes Parse throw
                             // and is handled by the catch.
-                            isPickupAgent = obj["ok"]?.Value<bool>() == true;
+                            isPickupAgent = health["ok"]?.Value<bool>() == true;
                         }
                         catch
                         {

@@ -132,9 +132,8 @@ namespace PosAgent.Services.Pickup
             }
         }
 
-        // 2026-05-16 추가: CMS UI(PickupPanel)가 사용하는 detailed 파서 — agent-build/ VERSION·uptimeMs·
+        // CMS UI(PickupPanel)가 사용하는 detailed 파서 — agent-build/ VERSION·uptimeMs·
         // ordersCount 등. PickupHealthMonitor가 사용하는 GetHealthAsync(bool)와 별도 메서드라 영향 분리.
-        // 케이스: agent-build/pickup 연결 시 VERSION "—" 표시 결함 수정.
         public async Task<PickupHealthResponse> GetHealthDetailedAsync()
         {
             if (string.IsNullOrEmpty(_baseUrl))
@@ -194,7 +193,7 @@ namespace PosAgent.Services.Pickup
                         }
                         else
                         {
-                            // [2026-06-13 진단] body 선독 + FAIL 시 body 로깅(bounded) — 이전에는 body 를
+                            // body 선독 + FAIL 시 body 로깅(bounded) — 이전에는 body 를
                             // 읽지도 않아 상태코드만 남겨 실패 원인(왜 500 인지)을 알 수 없었다.
                             var body = string.Empty;
                             try
@@ -338,26 +337,26 @@ namespace PosAgent.Services.Pickup
 
         public async Task<FirmwareStatusResponse> GetFirmwareStatusAsync(CancellationToken ct = default(CancellationToken))
         {
-            return await GetFirmwareJsonAsync<FirmwareStatusResponse>("/pickup/firmware/status", ct);
+            return await GetJsonAsync<FirmwareStatusResponse>("/pickup/firmware/status", ct);
         }
 
         public async Task<FirmwareInfoResponse> GetFirmwareInfoAsync(CancellationToken ct = default(CancellationToken))
         {
-            return await GetFirmwareJsonAsync<FirmwareInfoResponse>("/pickup/firmware/info", ct);
+            return await GetJsonAsync<FirmwareInfoResponse>("/pickup/firmware/info", ct);
         }
 
         public async Task<List<PickupActiveOrder>> GetActiveOrdersAsync(CancellationToken ct = default(CancellationToken))
         {
             // Active orders share this helper and therefore the 5 s client. Null means any
             // failure, which is distinct from an empty list.
-            return await GetFirmwareJsonAsync<List<PickupActiveOrder>>("/pickup/orders/active", ct);
+            return await GetJsonAsync<List<PickupActiveOrder>>("/pickup/orders/active", ct);
         }
 
-        private async Task<T> GetFirmwareJsonAsync<T>(string path, CancellationToken ct) where T : class
+        private async Task<T> GetJsonAsync<T>(string path, CancellationToken ct) where T : class
         {
             if (string.IsNullOrEmpty(_baseUrl))
             {
-                Logger.WriteLog("[PickupHttp] GET " + path + ": baseUrl 미설정", nameof(GetFirmwareJsonAsync));
+                Logger.WriteLog("[PickupHttp] GET " + path + ": baseUrl 미설정", nameof(GetJsonAsync));
                 return null;
             }
 
@@ -367,7 +366,7 @@ namespace PosAgent.Services.Pickup
                 {
                     if (!response.IsSuccessStatusCode)
                     {
-                        Logger.WriteLog($"[PickupHttp] GET {path} → {(int)response.StatusCode} (FAIL)", nameof(GetFirmwareJsonAsync));
+                        Logger.WriteLog($"[PickupHttp] GET {path} → {(int)response.StatusCode} (FAIL)", nameof(GetJsonAsync));
                         return null;
                     }
 
@@ -378,12 +377,12 @@ namespace PosAgent.Services.Pickup
             }
             catch (OperationCanceledException)
             {
-                Logger.WriteLog("[PickupHttp] GET " + path + " 취소됨", nameof(GetFirmwareJsonAsync));
+                Logger.WriteLog("[PickupHttp] GET " + path + " 취소됨", nameof(GetJsonAsync));
                 return null;
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("[PickupHttp] GET " + path + " 실패: " + ex.Message, nameof(GetFirmwareJsonAsync));
+                Logger.WriteLog("[PickupHttp] GET " + path + " 실패: " + ex.Message, nameof(GetJsonAsync));
                 return null;
             }
         }

@@ -40,7 +40,7 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
     /// Set by CloseAsync to suppress the reconnect that HandleDisconnection would otherwise
     /// schedule; ConnectAsync clears it to allow reconnecting again.
     /// </summary>
-    private bool _isDisposing = false;
+    private bool _isClosing = false;
     private readonly string _userAgent;
 
     /// <summary>
@@ -90,7 +90,7 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
     {
         // Cleared before the early returns so that calling ConnectAsync after CloseAsync
         // re-enables automatic reconnection.
-        _isDisposing = false;
+        _isClosing = false;
         if (_client?.State == WebSocketState.Open)
         {
             Logger.WriteLog("[PickupWS] 이미 연결되어 있습니다.", nameof(ConnectAsync));
@@ -274,7 +274,7 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
     /// </summary>
     private void HandleDisconnection()
     {
-        if (_isDisposing)
+        if (_isClosing)
         {
             return;
         }
@@ -310,7 +310,7 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
 
         // Checked again after the wait because CloseAsync may have been called, or another
         // attempt may have connected, during the delay.
-        if (!_isDisposing && _client?.State != WebSocketState.Open)
+        if (!_isClosing && _client?.State != WebSocketState.Open)
         {
             await AttemptConnectionAsync();
         }
@@ -321,7 +321,7 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
     /// </summary>
     public async Task CloseAsync()
     {
-        _isDisposing = true;
+        _isClosing = true;
         // Cancelling first ends the receive loop and any pending connect before the close
         // handshake.
         _cts.Cancel();
@@ -351,7 +351,7 @@ public class PickupWebSocketClient : IPickupWebSocketClient, IDisposable
     {
         // CloseAsync is skipped if it has already run; otherwise it blocks synchronously until the
         // close completes.
-        if (!_isDisposing)
+        if (!_isClosing)
         {
             CloseAsync().Wait();
         }

@@ -31,22 +31,22 @@ namespace PosAgent.Services.Pos
         /// レシート出力
         /// </summary>
         /// <param name="storeName">店舗名</param>
-        /// <param name="orderGetDetailData">注文詳細データ</param>
-        void PrintOrderReceipt(string storeName, OrderDetailResponse orderGetDetailData);
+        /// <param name="order">注文詳細データ</param>
+        void PrintOrderReceipt(string storeName, OrderDetailResponse order);
 
 
         /// <summary>
         /// 領収書出力
         /// </summary>
         /// <param name="storeName">店舗名</param>
-        /// <param name="orderGetDetailData">注文詳細データ</param>
-        void PrintRyosusho(string storeName, OrderDetailResponse orderGetDetailData);
+        /// <param name="order">注文詳細データ</param>
+        void PrintRyosusho(string storeName, OrderDetailResponse order);
 
         /// <summary>
         /// 注文書出力
         /// </summary>
-        /// <param name="orderGetDetailData">注文詳細データ</param>
-        void PrintOrderSheet(OrderDetailResponse orderGetDetailData);
+        /// <param name="order">注文詳細データ</param>
+        void PrintOrderSheet(OrderDetailResponse order);
 
         /// <summary>
         /// 日締処理
@@ -58,8 +58,8 @@ namespace PosAgent.Services.Pos
         /// <summary>
         /// UPCloud への注文データ送信（非同期）
         /// </summary>
-        /// <param name="orderGetDetailData">注文詳細データ</param>
+        /// <param name="order">注文詳細データ</param>
         /// <param name="setting">UPCloudテナント設定</param>
-        Task SendOrderForUPCloudAsync(OrderDetailResponse orderGetDetailData, UPCloudSetting setting);
+        Task SendOrderForUPCloudAsync(OrderDetailResponse order, UPCloudSetting setting);
     }
 }

@@ -45,7 +45,7 @@ namespace PosAgent.Services.Socket
         // 연결이 살아있는지 주기적으로 확인하는 타이머
         private System.Threading.Timer? _keepAliveTimer;
         private readonly TimeSpan _keepAliveInterval = TimeSpan.FromSeconds(30);
-        private volatile bool _isDisposing;
+        private volatile bool _isClosing;
         
         public string WebSocketUrl { get; set; } = Core.App.AppConfig.WebSocketUrl;
         public string ProjectId { get; set; } = string.Empty;
@@ -115,7 +115,7 @@ namespace PosAgent.Services.Socket
                 await _connectionSemaphore.WaitAsync(token);
                 semaphoreEntered = true;
 
-                if (_isDisposing || token.IsCancellationRequested)
+                if (_isClosing || token.IsCancellationRequested)
                     return false;
 
                 // Checked again under the semaphore because the reconnect loop may have connected
@@ -313,7 +313,7 @@ namespace PosAgent.Services.Socket
         {
             // Ignores stale sockets and shutdown so an old receive loop or late ping cannot tear
             // down a newer connection.
-            if (_isDisposing || !ReferenceEquals(_client, disconnectedClient))
+            if (_isClosing || !ReferenceEquals(_client, disconnectedClient))
                 return;
 
             // Only the caller that clears the field goes on, so concurrent failures on one socket
@@ -449,7 +449,7 @@ namespace PosAgent.Services.Socket
                     _reconnectTask = null;
 
                     // 루프 종료 직전 새 끊김 알림이 들어왔을 수 있으므로 자기 자신도 종료 직전에 확인
-                    shouldRestart = !_isDisposing && (_client is null || _client.State != WebSocketState.Open);
+                    shouldRestart = !_isClosing && (_client is null || _client.State != WebSocketState.Open);
                 }
 
                 if (shouldRestart)
@@ -552,7 +552,7 @@ namespace PosAgent.Services.Socket
                     throw new InvalidOperationException("WebSocket 연결 종료가 진행 중입니다.");
 
                 _closeTask = null;
-                _isDisposing = false;
+                _isClosing = false;
             }
         }
 
@@ -594,7 +594,7 @@ namespace PosAgent.Services.Socket
         {
             // Set before cancelling so receive loops and ping failures that wake up now do not
             // start a new reconnect.
-            _isDisposing = true;
+            _isClosing = true;
             _cts.Cancel();
             StopKeepAlive();
 

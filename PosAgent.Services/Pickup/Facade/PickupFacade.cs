@@ -8,9 +8,6 @@ using PosAgent.Services.Setting.Facade;
 
 namespace PosAgent.Services.Pickup.Facade;
 
-// 별칭: 공통 ConnectionStatus enum.
-using PickupConnectionStatus = ConnectionStatus;
-
 /// <summary>
 /// Pickup 시스템과의 통신 계층 Facade.
 ///
@@ -18,7 +15,7 @@ using PickupConnectionStatus = ConnectionStatus;
 ///   - Pickup 전용 HTTP 클라이언트(주문 등록/취소/완료, health check, 펌웨어, 활성 주문)
 ///   - Pickup 전용 WebSocket 클라이언트(Push 이벤트 수신)
 ///   - Pickup 설정(PickupSetting) 로드 / 미적용 시 no-op
-///   - Pickup 연결 상태(PickupConnectionStatus) 이벤트
+///   - Pickup 연결 상태(ConnectionStatus) 이벤트
 ///   - 주기 health 폴링 및 active 상태 전이 이벤트
 ///
 /// Pickup 설정은 ConnectAsync 호출 시 로드한다.
@@ -59,11 +56,11 @@ public class PickupFacade : IPickupFacade
     private bool _connectInvoked;
 
     /// <summary>마지막으로 발생한 ConnectionStatus/Message 캐시. 가드로 인한 no-op 시에도 발행.</summary>
-    private PickupConnectionStatus _lastConnectionStatus = PickupConnectionStatus.Disconnected;
+    private ConnectionStatus _lastConnectionStatus = ConnectionStatus.Disconnected;
     private string _lastConnectionMessage = string.Empty;
 
     /// <summary>Pickup 연결 상태 변경 이벤트.</summary>
-    public event Action<PickupConnectionStatus, string>? OnConnectionStatusChanged;
+    public event Action<ConnectionStatus, string>? OnConnectionStatusChanged;
 
     /// <summary>픽업 준비 Push 이벤트.</summary>
     public event Action<PickupReadyEvent>? OnPickupReady;
@@ -106,7 +103,7 @@ public class PickupFacade : IPickupFacade
         _webSocket.MessageReceived += OnWsMessageReceived;
     }
 
-    private void RaiseConnectionStatus(PickupConnectionStatus status, string message)
+    private void RaiseConnectionStatus(ConnectionStatus status, string message)
     {
         // The last status is cached before raising the event, so the guarded path in ConnectAsync
         // can publish the same status again.
@@ -145,7 +142,7 @@ public class PickupFacade : IPickupFacade
         if (_setting == null || !_setting.Enabled)
         {
             Logger.WriteLog("[Pickup] 설정 비활성 또는 미존재 — 통신 계층 비활성화.", nameof(ConnectAsync));
-            RaiseConnectionStatus(PickupConnectionStatus.Disconnected, "Pickup disabled");
+            RaiseConnectionStatus(ConnectionStatus.Disconnected, "Pickup disabled");
             return;
         }
 
@@ -154,7 +151,7 @@ public class PickupFacade : IPickupFacade
         if (string.IsNullOrEmpty(_setting.Host) || _setting.Port <= 0)
         {
             Logger.WriteLog("[Pickup] Host/Port 설정 누락 — 접속 시도하지 않음.", nameof(ConnectAsync));
-            RaiseConnectionStatus(PickupConnectionStatus.Disconnected, "Pickup host/port missing");
+            RaiseConnectionStatus(ConnectionStatus.Disconnected, "Pickup host/port missing");
             return;
         }
 
@@ -165,7 +162,7 @@ public class PickupFacade : IPickupFacade
         var wsScheme = _setting.UseSecure ? "wss" : "ws";
         _webSocket.WebSocketUrl = $"{wsScheme}://{_setting.Host}:{_setting.Port}/pickup/events";
 
-        RaiseConnectionStatus(PickupConnectionStatus.Connecting, "Connecting...");
+        RaiseConnectionStatus(ConnectionStatus.Connecting, "Connecting...");
 
         try
         {
@@ -176,7 +173,7 @@ public class PickupFacade : IPickupFacade
         catch (Exception ex)
         {
             Logger.WriteLog($"[Pickup] ConnectAsync 예외: {ex.Message}", nameof(ConnectAsync));
-            RaiseConnectionStatus(PickupConnectionStatus.Disconnected, ex.Message);
+            RaiseConnectionStatus(ConnectionStatus.Disconnected, ex.Message);
         }
 
         // WS 연결 결과와 무관하게 health 폴링을 시작한다 (WS 상태와 엣지 상태는 별개 입력).
@@ -215,9 +212,7 @@ public class PickupFacade : IPickupFacade
         try
         {
             var request = BuildRegisterRequest(orderDetail);
-            var success = await _httpClient.PostRegisterAsync(request);
-
-            return success;
+            return await _httpClient.PostRegisterAsync(request);
         }
         catch (Exception ex)
         {
@@ -579,14 +574,14 @@ public class PickupFacade : IPickupFacade
     /// <summary>WebSocket 연결 성공 핸들러.</summary>
     private void OnWsConnected()
     {
-        RaiseConnectionStatus(PickupConnectionStatus.Connected, "Connection successful.");
+        RaiseConnectionStatus(ConnectionStatus.Connected, "Connection successful.");
         RecomputeActiveAndEmit("ws");
     }
 
     /// <summary>WebSocket 연결 끊김 핸들러.</summary>
     private void OnWsDisconnected()
     {
-        RaiseConnectionStatus(PickupConnectionStatus.Reconnecting, "Connection lost. Attempting to reconnect...");
+        RaiseConnectionStatus(ConnectionStatus.Reconnecting, "Connection lost. Attempting to reconnect...");
         RecomputeActiveAndEmit("ws");
     }
 

@@ -53,16 +53,13 @@ namespace PosAgent.Services.Pos.Facade
         /// </summary>
         public void PrintOrderSheetOnAccept(OrderDetailResponse order)
         {
-            string autoPrint;
-            RegistryUtil.TryGetValue("order_sheet_auto_print_yn", out autoPrint);
+            RegistryUtil.TryGetValue("order_sheet_auto_print_yn", out string autoPrint);
             if (autoPrint == "N")
                 return;
 
-            string countStr;
-            RegistryUtil.TryGetValue("order_sheet_print_count", out countStr);
+            RegistryUtil.TryGetValue("order_sheet_print_count", out string countStr);
             int count = 1;
-            int parsed;
-            if (!string.IsNullOrEmpty(countStr) && int.TryParse(countStr.Trim().TrimEnd('장'), out parsed) && parsed >= 1 && parsed <= 5)
+            if (!string.IsNullOrEmpty(countStr) && int.TryParse(countStr.Trim().TrimEnd('장'), out int parsed) && parsed >= 1 && parsed <= 5)
                 count = parsed;
             for (int i = 0; i < count; i++)
                 _posService.PrintOrderSheet(order);
@@ -72,7 +69,7 @@ namespace PosAgent.Services.Pos.Facade
         /// 주문 접수 시 UPCloudService에 주문 데이터 전송
         /// </summary>
         /// <remarks>
-        /// 01. UPCloud 설정 로드는 코드내 고정값
+        /// UPCloud 설정 로드는 코드내 고정값
         /// 현재는 키등록의 관리 필요상 요건변경이 없을것으로 판단하여 코드 수정 후 배포진행
         /// </remarks>
         /// <param name="order">주문 정보</param>

@@ -33,11 +33,11 @@ namespace PosAgent.Services.Socket.Facade
         /// Each event starts with an empty handler, so raising it never fails when nothing has
         /// subscribed.
         /// </summary>
-        public event Action<ConnectionStatus, string> OnConnectionStatusChanged = (c, g) => { };
-        public event Action<OrderPayload> OnOrderCreated = c => { };
-        public event Action<OrderPayload> OnPaymentCompleted = c => { };
-        public event Action<OrderPayload> OnOrderCancelled = c => { };
-        public event Action<ShopOperatingStatusPayload> OnShopOperatingStatusChanged = c => { };
+        public event Action<ConnectionStatus, string> OnConnectionStatusChanged = (_, _) => { };
+        public event Action<OrderPayload> OnOrderCreated = _ => { };
+        public event Action<OrderPayload> OnPaymentCompleted = _ => { };
+        public event Action<OrderPayload> OnOrderCancelled = _ => { };
+        public event Action<ShopOperatingStatusPayload> OnShopOperatingStatusChanged = _ => { };
 
         /// <summary>
         /// Connection settings are copied onto the client before every connect, so a later call
