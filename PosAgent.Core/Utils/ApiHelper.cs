@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PosAgent.Core;
 using PosAgent.Models.Common;
 using System;
 using System.Collections.Generic;
@@ -238,7 +237,7 @@ namespace PosAgent.Core.Utils
 
                 if (!httpResponseMessage.IsSuccessStatusCode)
                 {
-                    Logger.WriteLog($"API request is failed", nameof(RequestApi));
+                    Logger.WriteLog("API request is failed", nameof(RequestApi));
                     Logger.WriteLog($"Request : {requestJson}", nameof(RequestApi));
                     Logger.WriteLog($"Response : {httpContentResponse}", nameof(RequestApi));
                 }

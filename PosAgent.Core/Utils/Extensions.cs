@@ -5,11 +5,11 @@ namespace PosAgent.Core.Utils
         /// <summary>
         /// 주어진 경로 문자열에서 디렉터리 부분만 추출합니다.
         /// </summary>
-        /// <param name="text">입력 경로 (예: "C:/folder/subfolder/file.txt")</param>
+        /// <param name="path">입력 경로 (예: "C:/folder/subfolder/file.txt")</param>
         /// <returns>디렉터리 경로 (예: "C:/folder/subfolder")</returns>
-        public static string GetDirectoryPath(this string text)
+        public static string GetDirectoryPath(this string path)
         {
-            return System.IO.Path.GetDirectoryName(text);
+            return System.IO.Path.GetDirectoryName(path);
         }
 
         /// <summary>

@@ -18,16 +18,16 @@ namespace PosAgent.Core.Utils
         /// <summary>
         /// 경로의 상위 폴더 생성 (존재 경로 없으면 생성)
         /// </summary>
-        /// <param name="directoryPath"></param>
-        public static void CreateDirectory(string directoryPath)
+        /// <param name="filePath"></param>
+        public static void CreateDirectory(string filePath)
         {
             // The argument is a file path; only its parent folder is created, and a bare file name
             // gives an empty directory that CreateDirectory rejects.
-            var lastIndex = Extensions.GetDirectoryPath(directoryPath);
+            var directoryPath = Extensions.GetDirectoryPath(filePath);
 
-            if (!IsExistDirectory(lastIndex))
+            if (!IsExistDirectory(directoryPath))
             {
-                Directory.CreateDirectory(lastIndex);
+                Directory.CreateDirectory(directoryPath);
             }
         }
         /// <summary>

@@ -36,8 +36,8 @@ namespace PosAgent.Core.Utils
                 // One timestamp is taken so the file date and the line timestamp agree across
                 // midnight.
                 DateTime now = DateTime.Now;
-                string currentDateTimeStr = now.ToString("yyyyMMdd");
-                string filePath = LOG_PATH.Replace("yyyyMMdd", currentDateTimeStr);
+                string currentDateStr = now.ToString("yyyyMMdd");
+                string filePath = LOG_PATH.Replace("yyyyMMdd", currentDateStr);
                 #endregion
 
                 #region 작성할 문자열 설정

@@ -66,14 +66,14 @@ namespace PosAgent.Core.Utils
             byte[] utf8 = Encoding.UTF8.GetBytes(content);
             // Total is 2 + 3 + body + 2 bytes, e.g. a 10-byte UTF-8 body gives 17.
             byte[] buf = new byte[KANJI_MODE_ON.Length + KANJI_ENCODING_UTF8.Length + utf8.Length + KANJI_MODE_OFF.Length];
-            int o = 0;
-            Buffer.BlockCopy(KANJI_MODE_ON, 0, buf, o, KANJI_MODE_ON.Length);
-            o += KANJI_MODE_ON.Length;
-            Buffer.BlockCopy(KANJI_ENCODING_UTF8, 0, buf, o, KANJI_ENCODING_UTF8.Length);
-            o += KANJI_ENCODING_UTF8.Length;
-            Buffer.BlockCopy(utf8, 0, buf, o, utf8.Length);
-            o += utf8.Length;
-            Buffer.BlockCopy(KANJI_MODE_OFF, 0, buf, o, KANJI_MODE_OFF.Length);
+            int offset = 0;
+            Buffer.BlockCopy(KANJI_MODE_ON, 0, buf, offset, KANJI_MODE_ON.Length);
+            offset += KANJI_MODE_ON.Length;
+            Buffer.BlockCopy(KANJI_ENCODING_UTF8, 0, buf, offset, KANJI_ENCODING_UTF8.Length);
+            offset += KANJI_ENCODING_UTF8.Length;
+            Buffer.BlockCopy(utf8, 0, buf, offset, utf8.Length);
+            offset += utf8.Length;
+            Buffer.BlockCopy(KANJI_MODE_OFF, 0, buf, offset, KANJI_MODE_OFF.Length);
             return buf;
         }
 
@@ -120,8 +120,7 @@ namespace PosAgent.Core.Utils
                 finalBuffer.AddRange(new byte[] { 0x1B, 0x61, 0x01 });
 
                 // 2. 이미지 바이트 데이터 이어 붙이기
-                byte[] imageData = GetImageSharpData(filePath);
-                finalBuffer.AddRange(imageData);
+                finalBuffer.AddRange(GetImageSharpData(filePath));
 
                 // 3. 이미지 뒤 개행 두 번
                 finalBuffer.AddRange(new byte[] { 0x0A, 0x0A });
@@ -166,27 +165,27 @@ namespace PosAgent.Core.Utils
                 // 1바이트 = 8픽셀 이므로 가로 크기를 8로 나눈 값 (올림 처리)
                 int widthBytes = (width + 7) / 8;
 
-                List<byte> bytesArray = new List<byte>();
+                List<byte> rasterBytes = new List<byte>();
 
                 // 래스터 이미지 명령 헤더: GS v 0 m xL xH yL yH
-                bytesArray.Add(0x1D);
-                bytesArray.Add(0x76);
-                bytesArray.Add(0x30);
-                bytesArray.Add(0x00);
+                rasterBytes.Add(0x1D);
+                rasterBytes.Add(0x76);
+                rasterBytes.Add(0x30);
+                rasterBytes.Add(0x00);
                 // Low byte then high byte, so width and height above 65535 would be truncated.
-                bytesArray.Add((byte)(widthBytes % 256));
-                bytesArray.Add((byte)(widthBytes / 256));
-                bytesArray.Add((byte)(height % 256));
-                bytesArray.Add((byte)(height / 256));
+                rasterBytes.Add((byte)(widthBytes % 256));
+                rasterBytes.Add((byte)(widthBytes / 256));
+                rasterBytes.Add((byte)(height % 256));
+                rasterBytes.Add((byte)(height / 256));
 
                 for (int y = 0; y < height; y++)
                 {
-                    for (int xb = 0; xb < widthBytes; xb++)
+                    for (int xByte = 0; xByte < widthBytes; xByte++)
                     {
                         byte currentByte = 0;
                         for (int bitIndex = 0; bitIndex < 8; bitIndex++)
                         {
-                            int x = xb * 8 + bitIndex; // 실제 픽셀 X 좌표
+                            int x = xByte * 8 + bitIndex; // 실제 픽셀 X 좌표
                             if (x < width)
                             {
                                 // Alpha is ignored, so transparent pixels print according to their
@@ -202,11 +201,11 @@ namespace PosAgent.Core.Utils
                                 }
                             }
                         }
-                        bytesArray.Add(currentByte);
+                        rasterBytes.Add(currentByte);
                     }
                 }
 
-                return bytesArray.ToArray();
+                return rasterBytes.ToArray();
             }
         }
     }

@@ -112,9 +112,9 @@ public static class ReceiptImageRenderer
     {
         if (string.IsNullOrEmpty(logoPath) || !File.Exists(logoPath)) return null;
         using var source = Image.FromFile(logoPath);
-        var fitted = Math.Min(source.Width, PageWidth);
-        var fittedHeight = source.Height * fitted / source.Width;
-        return new Bitmap(source, fitted, fittedHeight);
+        var fittedWidth = Math.Min(source.Width, PageWidth);
+        var fittedHeight = source.Height * fittedWidth / source.Width;
+        return new Bitmap(source, fittedWidth, fittedHeight);
     }
 
     private static int DrawLine(Graphics g, ReceiptLine line, Font font, int lineHeight, int y)

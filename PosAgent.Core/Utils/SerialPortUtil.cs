@@ -15,14 +15,14 @@ public class SerialPortUtil
     /// <summary>포트가 열려 있는지 여부.</summary>
     public bool IsConnected { get; private set; } = false;
 
-    public bool OpenPort(int portNumber, int baudRateSelect)
+    public bool OpenPort(int portNumber, int baudRateIndex)
     {
         var baudRates = new[] { 2400, 4800, 9600, 14400, 19200, 38400, 57600, 115200 };
 
-        if (baudRateSelect < 0 || baudRateSelect >= baudRates.Length)
+        if (baudRateIndex < 0 || baudRateIndex >= baudRates.Length)
             return false;
 
-        baudRate = baudRates[baudRateSelect];
+        baudRate = baudRates[baudRateIndex];
         portName = $"COM{portNumber}";
 
         try
