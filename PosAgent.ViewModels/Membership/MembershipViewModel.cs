@@ -350,10 +350,10 @@ public class MembershipViewModel : BaseViewModel
             var allHistory = new List<HistoryItemViewModel>();
 
             // 스탬프 통합
-            var sResponse = await stampTask;
-            if (sResponse.IsSuccess && sResponse.Data != null)
+            var stampResponse = await stampTask;
+            if (stampResponse.IsSuccess && stampResponse.Data != null)
             {
-                allHistory.AddRange(sResponse.Data.Content.Select(s => new HistoryItemViewModel
+                allHistory.AddRange(stampResponse.Data.Content.Select(s => new HistoryItemViewModel
                 {
                     Id = s.ReferenceId,
                     Status = s.Status,
@@ -365,10 +365,10 @@ public class MembershipViewModel : BaseViewModel
             }
 
             // 포인트 통합
-            var pResponse = await pointTask;
-            if (pResponse.IsSuccess && pResponse.Data != null)
+            var pointResponse = await pointTask;
+            if (pointResponse.IsSuccess && pointResponse.Data != null)
             {
-                allHistory.AddRange(pResponse.Data.Content.Select(p => new HistoryItemViewModel
+                allHistory.AddRange(pointResponse.Data.Content.Select(p => new HistoryItemViewModel
                 {
                     Id = p.PointId,
                     Status = p.Status,
@@ -379,10 +379,10 @@ public class MembershipViewModel : BaseViewModel
             }
 
             // 쿠폰 통합
-            var cResponse = await couponTask;
-            if (cResponse.IsSuccess && cResponse.Data != null)
+            var couponResponse = await couponTask;
+            if (couponResponse.IsSuccess && couponResponse.Data != null)
             {
-                allHistory.AddRange(cResponse.Data.Content.Select(c => new HistoryItemViewModel
+                allHistory.AddRange(couponResponse.Data.Content.Select(c => new HistoryItemViewModel
                 {
                     Id = c.CouponNo,
                     Status = c.Status,

@@ -107,9 +107,6 @@ namespace PosAgent.ViewModels.Product
                 if (resolvedOptionIds.Count == 0)
                     resolvedOptionIds = new List<string> { _model.OptionId };
 
-                // 변경할 옵션 ID 목록 (같은 이름의 옵션들)
-                var optionIds = resolvedOptionIds;
-
                 // UI 상태값을 API 상태값으로 변환
                 string newApiStatus = OptionStatus switch
                 {
@@ -120,7 +117,7 @@ namespace PosAgent.ViewModels.Product
                 };
 
                 // "PENDING" is never sent back; Hidden always maps to "DISCONTINUED".
-                var response = await _itemFacade.UpdateOptionsStatusAsync(shopCode, optionIds, newApiStatus);
+                var response = await _itemFacade.UpdateOptionsStatusAsync(shopCode, resolvedOptionIds, newApiStatus);
 
                 if (response.IsSuccess)
                 {
@@ -565,10 +562,10 @@ namespace PosAgent.ViewModels.Product
             }
 
             // Materialized once so the three counts do not rerun the search filter.
-            var optionsArray = allOptions.ToList();
-            TotalCount = optionsArray.Count;
-            OnSaleCount = optionsArray.Count(o => o.Status == "ON_SALE");
-            SoldOutCount = optionsArray.Count(o => o.Status == "SOLD_OUT");
+            var optionList = allOptions.ToList();
+            TotalCount = optionList.Count;
+            OnSaleCount = optionList.Count(o => o.Status == "ON_SALE");
+            SoldOutCount = optionList.Count(o => o.Status == "SOLD_OUT");
         }
 
         // 토스트 메시지 표시 메서드

@@ -220,12 +220,6 @@ namespace PosAgent.ViewModels.Product
             var finalProductList = filteredStream.ToList();
 
 
-            // Calculate product quantity for each category and store in aggregateDict
-            var aggregateDict = finalProductList
-                .GroupBy(p => p.CategoryName)
-                .ToDictionary(g => g.Key, g => g.Count());
-
-
             DisplayedProducts.Clear();
             foreach (var product in finalProductList)
             {
