@@ -213,12 +213,12 @@ namespace PosAgent.UI
                         bool sameExe = false;
                         try
                         {
-                            var path1 = proc.MainModule?.FileName;
-                            var path2 = current.MainModule?.FileName;
+                            var otherPath = proc.MainModule?.FileName;
+                            var currentPath = current.MainModule?.FileName;
                             // Paths are compared case-insensitively; if either path is empty the
                             // process counts as a different executable and is left running.
-                            sameExe = !string.IsNullOrEmpty(path1) && !string.IsNullOrEmpty(path2) &&
-                                      string.Equals(path1, path2, StringComparison.OrdinalIgnoreCase);
+                            sameExe = !string.IsNullOrEmpty(otherPath) && !string.IsNullOrEmpty(currentPath) &&
+                                      string.Equals(otherPath, currentPath, StringComparison.OrdinalIgnoreCase);
                         }
                         catch { sameExe = true;  /* 관리자 권한 등으로 MainModule 접근 불가 시 이름으로만 판단 */ }
 

@@ -31,13 +31,13 @@ namespace PosAgent.UI.Controls
         public void PopupUserSearchHistory_Loaded(object sender, RoutedEventArgs e) => LoadFromRegistry();
 
         // 사용자 검색 취소
-        public static readonly DependencyProperty CancelPopupUserSerachHistoryCommandProperty =
-            DependencyProperty.Register("CancelPopupUserSerachHistoryCommand", typeof(ICommand), typeof(PopupUserSearchHistory), new PropertyMetadata(null));
+        public static readonly DependencyProperty CancelPopupUserSearchHistoryCommandProperty =
+            DependencyProperty.Register("CancelPopupUserSearchHistoryCommand", typeof(ICommand), typeof(PopupUserSearchHistory), new PropertyMetadata(null));
 
-        public ICommand CancelPopupUserSerachHistoryCommand
+        public ICommand CancelPopupUserSearchHistoryCommand
         {
-            get => (ICommand)GetValue(CancelPopupUserSerachHistoryCommandProperty);
-            set => SetValue(CancelPopupUserSerachHistoryCommandProperty, value);
+            get => (ICommand)GetValue(CancelPopupUserSearchHistoryCommandProperty);
+            set => SetValue(CancelPopupUserSearchHistoryCommandProperty, value);
         }
 
         private void LoadFromRegistry()

@@ -230,14 +230,14 @@ public partial class FilterControl : UserControl
 
     /// <summary>
     /// The step is capped at the distance left to the bottom. With ScrollableHeight 300 and offset
-    /// 250, got is 50, so the list moves 50 and lands exactly at the bottom.
+    /// 250, remaining is 50, so the list moves 50 and lands exactly at the bottom.
     /// </summary>
     private void OrderScrollDownButton_Click(object sender, RoutedEventArgs e)
     {
         if (GetScrollViewer(OrderContentControl) is not ScrollViewer sv) return;
 
-        var got = sv.ScrollableHeight - sv.VerticalOffset;
-        var amount = Math.Min(ScrollStep, got);
+        var remaining = sv.ScrollableHeight - sv.VerticalOffset;
+        var amount = Math.Min(ScrollStep, remaining);
 
         sv.ScrollToVerticalOffset(sv.VerticalOffset + amount);
 

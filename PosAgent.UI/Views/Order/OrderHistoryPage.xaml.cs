@@ -55,8 +55,7 @@ namespace PosAgent.UI.Views.Order
         {
             if (sender is ToggleButton checkedButton)
             {
-                var container = ToggleButtonGroupContainer as Panel;
-                var children = container?.Children;
+                var children = ToggleButtonGroupContainer?.Children;
                 if (children == null)
                     return;
 
@@ -77,8 +76,7 @@ namespace PosAgent.UI.Views.Order
         private void ToggleButton_Unchecked(object sender, RoutedEventArgs e)
         {
             int checkedCount = 0;
-            var container = ToggleButtonGroupContainer as Panel;
-            var children = container?.Children;
+            var children = ToggleButtonGroupContainer?.Children;
             if (children != null)
             {
                 foreach (var child in children)

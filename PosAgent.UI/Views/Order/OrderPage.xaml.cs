@@ -6,6 +6,7 @@ using System.Windows.Media;
 using Microsoft.Extensions.DependencyInjection;
 using PosAgent.Core.Utils;
 using PosAgent.Models.Setting;
+using PosAgent.Services.Setting;
 using PosAgent.UI.Services;
 using PosAgent.ViewModels.Order;
 
@@ -299,7 +300,7 @@ namespace PosAgent.UI.Views.Order
 			int currentMinutes = ParseMinutesFromText();
 			// An unparseable value counts as 0, so minus gives Max(5, -5) = 5 and plus gives 5.
 			// Starting from 30, plus stays at 30, so the buttons keep the value within 5 to 30.
-			int newMinutes = System.Math.Max(5, currentMinutes - 5); // 최소 5분
+			int newMinutes = System.Math.Max(PickupMinuteSetting.MinMinutes, currentMinutes - PickupMinuteSetting.StepMinutes); // 최소 5분
 			PickupRequestMinute.Text = $"{newMinutes}분";
 		}
 		
@@ -309,7 +310,7 @@ namespace PosAgent.UI.Views.Order
 		private void PlusButton_Click(object sender, System.Windows.RoutedEventArgs e)
 		{
 			int currentMinutes = ParseMinutesFromText();
-			int newMinutes = System.Math.Min(30, currentMinutes + 5); // 최대 30분
+			int newMinutes = System.Math.Min(PickupMinuteSetting.MaxMinutes, currentMinutes + PickupMinuteSetting.StepMinutes); // 최대 30분
 			PickupRequestMinute.Text = $"{newMinutes}분";
 		}
 		

@@ -52,8 +52,7 @@ namespace PosAgent.UI.Views.Product
         {
             if (sender is ToggleButton checkedButton)
             {
-                var container = ToggleButtonGroupContainer as Panel;
-                var children = container?.Children;
+                var children = ToggleButtonGroupContainer?.Children;
                 if (children == null)
                     return;
 
@@ -74,8 +73,7 @@ namespace PosAgent.UI.Views.Product
         private void ToggleButton_Unchecked(object sender, RoutedEventArgs e)
         {
             int checkedCount = 0;
-            var container = ToggleButtonGroupContainer as Panel;
-            var children = container?.Children;
+            var children = ToggleButtonGroupContainer?.Children;
             if (children != null)
             {
                 foreach (var child in children)

@@ -1,3 +1,4 @@
+using PosAgent.Services.Setting;
 using PosAgent.ViewModels.Setting;
 using System.Windows.Media;
 using PosAgent.Core.Utils;
@@ -354,7 +355,7 @@ namespace PosAgent.UI.Views.Setting
         private void AutoOrderPickupMinute_MinusButton_Click(object sender, RoutedEventArgs e)
         {
             int currentMinutes = ParseMinutesFromText(AutoOrderPickupMinute.Text);
-            int newMinutes = Math.Max(5, currentMinutes - 5);
+            int newMinutes = Math.Max(PickupMinuteSetting.MinMinutes, currentMinutes - PickupMinuteSetting.StepMinutes);
             AutoOrderPickupMinute.Text = $"{newMinutes}분";
             // The registry stores the displayed text with its unit suffix, not a bare number.
             RegistryUtil.SetValue("auto_order_pickup_minute", AutoOrderPickupMinute.Text);
@@ -363,7 +364,7 @@ namespace PosAgent.UI.Views.Setting
         private void AutoOrderPickupMinute_PlusButton_Click(object sender, RoutedEventArgs e)
         {
             int currentMinutes = ParseMinutesFromText(AutoOrderPickupMinute.Text);
-            int newMinutes = Math.Min(30, currentMinutes + 5);
+            int newMinutes = Math.Min(PickupMinuteSetting.MaxMinutes, currentMinutes + PickupMinuteSetting.StepMinutes);
             AutoOrderPickupMinute.Text = $"{newMinutes}분";
             RegistryUtil.SetValue("auto_order_pickup_minute", AutoOrderPickupMinute.Text);
         }
