@@ -9,10 +9,10 @@ namespace PosAgent.Core.Utils;
 /// </summary>
 public class ExceptionLogThrottle
 {
+    private readonly TimeSpan _window;
     /// <summary>
     /// Keys are never removed, so the map grows with each distinct key seen.
     /// </summary>
-    private readonly TimeSpan _window;
     private readonly Dictionary<string, DateTime> _lastLoggedAtByKey = new();
     private readonly object _lock = new();
 
